@@ -31,7 +31,7 @@ namespace Cysafen.Knight.KnightServer
                     else if (sp.StartsWith("-s", StringComparison.CurrentCultureIgnoreCase))
                     {
                         Console.WriteLine("LimitIP:{0}", Config.GetLimitIP());
-                        Console.WriteLine("PortNum:{0}", Config.GetRootPath());
+                        Console.WriteLine("PortNum:{0}", Config.GetPortNumber());
                         return;
                     }
                     else if (sp.StartsWith("-p", StringComparison.CurrentCultureIgnoreCase))

@@ -1,0 +1,19 @@
+namespace Cysafen.Knight.KnightServer
+{
+    /// <summary>
+    /// 字节数组中的一段（请求行、头部行），不复制数据。
+    /// </summary>
+    internal class ByteString
+    {
+        private byte[] _bytes;
+        private int _offset;
+        private int _length;
+
+        public ByteString(byte[] bytes, int offset, int length)
+        {
+            _bytes = bytes;
+            _offset = offset;
+            _length = length;
+        }
+    }
+}

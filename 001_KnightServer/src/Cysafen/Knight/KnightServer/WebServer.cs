@@ -1,0 +1,8 @@
+using System.ServiceProcess;
+
+namespace Cysafen.Knight.KnightServer
+{
+    public class WebServer : ServiceBase
+    {
+    }
+}

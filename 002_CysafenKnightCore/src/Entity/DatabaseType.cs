@@ -1,0 +1,11 @@
+namespace Cysafen.Knight.Entity
+{
+    /// <summary>
+    /// 数据库类型
+    /// </summary>
+    public enum DatabaseType
+    {
+        MsSql,
+        MySql
+    }
+}
