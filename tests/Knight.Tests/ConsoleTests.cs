@@ -8,7 +8,6 @@ namespace Knight.Tests
     /// <summary>
     /// KnightServer 的控制台设置（-h -s -p -l），通过 Program.Main 运行。
     /// </summary>
-    [Collection("KnightServer")]
     public class ConsoleTests : IDisposable
     {
         private readonly string _cfg = Path.Combine(Path.GetDirectoryName(typeof(Cysafen.Knight.KnightServer.Config).Assembly.Location), "KnightServer.cfg");
