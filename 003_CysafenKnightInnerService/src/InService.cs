@@ -656,7 +656,7 @@ namespace Cysafen.Knight.InnerService
         public bool FtpExist()
         {
             log4.Info("Ftp是否存在");
-            return Core.WebComponent.FtpManager.Instance.Exist();
+            return Core.Ftp.FtpManager.Instance.Exist();
         }
         /// <summary>
         /// Ftp所在路径
@@ -667,7 +667,7 @@ namespace Cysafen.Knight.InnerService
         public string FtpPath()
         {
             log4.Info("Ftp路径");
-            return Core.WebComponent.FtpManager.Instance.GetPath();
+            return Core.Ftp.FtpManager.Instance.GetPath();
         }
         /// <summary>
         /// 获取ftp列表
@@ -733,7 +733,7 @@ namespace Cysafen.Knight.InnerService
         public string FtpVer()
         {
             log4.Info("Ftp安装版本");
-            return Core.WebComponent.FtpManager.Instance.GetVersion();
+            return Core.Ftp.FtpManager.Instance.GetVersion();
         }
         [WebMethod(Description = "Ftp提供版本")]
         [SoapHeader("_Uh", Direction = System.Web.Services.Protocols.SoapHeaderDirection.In)]
