@@ -376,6 +376,10 @@ namespace Cysafen.Knight.Core.Ftp
             int start = SectionStart(lines, section);
             if (start < 0)
             {
+                if (lines.Count > 0 && lines[lines.Count - 1].Trim().Length > 0)
+                {
+                    lines.Add(string.Empty);
+                }
                 lines.Add("[" + section + "]");
                 start = lines.Count - 1;
             }
