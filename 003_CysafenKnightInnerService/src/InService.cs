@@ -31,7 +31,7 @@ namespace Cysafen.Knight.InnerService
     {
         private Common _Common;
         public UserHeader _Uh;
-        ILog log4 = Log.GetInstance(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+        ILog log4 = Core.Log.GetInstance(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         IISWebSiteManagement iismgmt = new IISWebSiteManagement();
         [Obsolete("此方法已过时")]
         [WebMethod(Description = "服务器当前操作事件")]
@@ -329,7 +329,7 @@ namespace Cysafen.Knight.InnerService
         /// 进程管理
         /// </summary>
         [WebMethod(Description = "服务器进程列表")]
-        [XmlInclude(typeof(ProcessInfo))]
+        [XmlInclude(typeof(Cysafen.Knight.Entity.ProcessInfo))]
         [SoapHeader("_Uh", Direction = System.Web.Services.Protocols.SoapHeaderDirection.In)]
         [KnightSoapExtension()]
         public ArrayList ProcList()

@@ -21,7 +21,7 @@ namespace Cysafen.Knight.InnerService
     {
         //SOAP Header definition，SOAP头验证
         public UserHeader _Uh;
-        private log4net.ILog log4 = Cysafen.Knight.Core.Common.Log.GetInstance(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+        private log4net.ILog log4 = Cysafen.Knight.Core.Log.GetInstance(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         [SoapHeader("_Uh", Direction = SoapHeaderDirection.In)]
         [WebMethod(Description="系统目录的权限设置")]
         [KnightSoapExtensionAttribute]        

@@ -290,7 +290,11 @@ namespace Cysafen.Knight.Core.System
          {
              if (mode > 1)
              {
-                 
+                 SetServiceStartMode(serviceName, "禁用");
+             }
+             else
+             {
+                 SetServiceStartMode(serviceName, mode == 0 ? "自动" : "手动");
              }
 
          }

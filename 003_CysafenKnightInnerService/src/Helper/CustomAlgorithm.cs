@@ -14,7 +14,7 @@ namespace Cysafen.Knight.InnerService.Helper
                 string _encrepted = cipherText;
                 if (cipherText != null)
                 {
-                    for (int i = 0; i <= (cipherText.Length - (cipherText.Length / 10)) / 10; i++)
+                    for (int i = 0; i < (cipherText.Length + 10) / 11; i++)
                     {
                         _encrepted = _encrepted.Remove((i * 10) - i, 1);
                     }
