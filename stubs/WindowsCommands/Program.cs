@@ -39,8 +39,9 @@ namespace WindowsCommands
                 Console.Error.WriteLine("usage: cmd /c <command>");
                 return 1;
             }
-            // The command line arrives split by Mono; join it back and split it the Windows way.
-            List<string> words = Split(string.Join(" ", args, 1, args.Length - 1));
+            // The command line arrives split by Mono, its quotes taken off; join it back (quoting the words that
+            // hold blanks) and split it the Windows way.
+            List<string> words = Split(string.Join(" ", Array.ConvertAll(args, a => a.Length == 0 || a.IndexOf(' ') >= 0 ? "\"" + a + "\"" : a), 1, args.Length - 1));
             if (words.Count == 0)
                 return 0;
             string name = Path.GetFileNameWithoutExtension(words[0]).ToLowerInvariant();
