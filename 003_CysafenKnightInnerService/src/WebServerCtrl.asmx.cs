@@ -4,6 +4,7 @@ using System.Web;
 using System.Web.Services;
 using System.Web.Services.Protocols;
 using Cysafen.Knight.Core;
+using Cysafen.Knight.Entity;
 using System.Web.Script.Serialization;
 using log4net;
 using Cysafen.Knight.InnerService.SoapHandler;

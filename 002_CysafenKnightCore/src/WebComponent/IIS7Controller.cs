@@ -108,12 +108,16 @@ namespace Cysafen.Knight.Core.WebComponent
         {
             // This ensures PhpDir ends in a backslash, so the file names can be appended directly.
             PhpDir = StringUtility.StringEndWith(PhpDir, "\\");
-            // The ISAPI dll is preferred when present. Otherwise php-cgi.exe is used without
-            // checking that it exists.
+            // The ISAPI dll is preferred when present, else php-cgi.exe; a folder holding neither
+            // is refused before the configuration is touched.
             string ExtFile = PhpDir + "php5isapi.dll";
             if (!File.Exists(ExtFile))
             {
                 ExtFile = PhpDir + "php-cgi.exe";
+            }
+            if (!File.Exists(ExtFile))
+            {
+                return false;
             }
 
             ServerManager manager = new ServerManager();
@@ -128,10 +132,11 @@ namespace Cysafen.Knight.Core.WebComponent
                 // Existing entries are keyed by name, so the old PHP entry is removed before a new
                 // one is created.
                 filterCollection.Remove(filterCollection.ChildElements["PHP"]); //需要先删除已有的
+            }
                 catchElement = filterCollection.CreateElement("filter");
                 catchElement["name"] = "PHP";
                 catchElement["path"] = ExtFile;
-            }
+                filterCollection.AddAt(0, catchElement);
 
 
             //设置CGI限制
@@ -139,16 +144,17 @@ namespace Cysafen.Knight.Core.WebComponent
             filterCollection = section.GetCollection();
             foreach (ConfigurationElement item in filterCollection)
             {
-                if (item.GetAttributeValue("description").ToString().ToUpper() == "PHP".ToLower())
+                if (item.GetAttributeValue("description").ToString().ToLower() == "PHP".ToLower())
                 {
                     filterCollection.Remove(item);//需要先删除已有的
+                    break;
+                }
+            }
                     catchElement = filterCollection.CreateElement("add");
                     catchElement["allowed"] = "true";
                     catchElement["path"] = ExtFile;
                     catchElement["description"] = "PHP";
-                    break;
-                }
-            }
+                    filterCollection.AddAt(0, catchElement);
 
             //站点处理程序
 
@@ -160,6 +166,7 @@ namespace Cysafen.Knight.Core.WebComponent
                 // The old PHP handler is removed so that only one entry named PHP remains after
                 // the insert below.
                 filterCollection.Remove(filterCollection.ChildElements["PHP"]);// 需要先删除已有的
+            }
                 catchElement = filterCollection.CreateElement("add");
                 catchElement["name"] = "PHP";
                 catchElement["path"] = "*.php";
@@ -175,7 +182,6 @@ namespace Cysafen.Knight.Core.WebComponent
                     catchElement["modules"] = "IsapiModule";
                 }
                 catchElement["scriptProcessor"] = ExtFile;
-            }
 
             // IIS uses the first handler that matches. Inserting at index 0 puts PHP ahead of the
             // catch-all static file handler.
