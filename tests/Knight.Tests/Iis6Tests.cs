@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Cysafen.Knight.Core.Monitor;
+using Cysafen.Knight.Core.WebComponent;
+using Cysafen.Knight.Entity;
+using Cysafen.Knight.InnerService;
+using Xunit;
+
+namespace Knight.Tests
+{
+    /// <summary>
+    /// IIS 6: the ASP.NET versions under the Windows folder, ASPNETVerSwitch, the site/metabase property
+    /// mapping, and the metabase jobs up to the IIS:// call Mono cannot open.
+    /// </summary>
+    public class Iis6Tests : IDisposable
+    {
+        private readonly string windir = TestEnv.TempDir();
+        private readonly string savedWindir = Environment.GetEnvironmentVariable("windir");
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("windir", savedWindir);
+            Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\InetStp", false);
+            Directory.Delete(windir, true);
+        }
+
+        private string Framework(string version, params string[] files)
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(windir, "Microsoft.NET", "Framework", version)).FullName;
+            foreach (string file in files)
+                File.WriteAllText(Path.Combine(dir, file), "");
+            return dir;
+        }
+
+        [Fact]
+        public void AspNetVersionsAndVersionSwitch()
+        {
+            string state = TestEnv.UseWindowsCommands();
+            Environment.SetEnvironmentVariable("windir", windir);
+            Framework("v1.1.4322", "aspnet_isapi.dll");
+            Framework("v2.0.50727", "aspnet_isapi.dll", "aspnet_regiis.exe");
+            Framework("v3.5");
+            Assert.Equal(new[] { "v1.1.4322", "v2.0.50727" }, DotNetAssist.GetAspNetVersions());
+
+            WebServerManager service = new WebServerManager();
+            Assert.False(service.ASPNETVerSwitch("v9.9"));
+            Assert.False(service.ASPNETVerSwitch("v4.0.30319"));
+            Assert.True(service.ASPNETVerSwitch("v2.0.50727"));
+            Assert.Equal("-sn W3SVC/", File.ReadAllText(Path.Combine(state, "aspnet_regiis.txt")).Trim());
+        }
+
+        [Fact]
+        public void SiteInfoAndMetabasePropertiesMapBothWays()
+        {
+            WebSiteInfo site = new WebSiteInfo { Name = "shop", Domain = "a.com b.com", Port = 8080, DefDoc = "index.php index.htm", SiteLogDir = @"D:\log", ConnLimit = 100 };
+            Dictionary<string, object> properties = iis6Assist.SiteProperties(site);
+            Assert.Equal(new[] { ":8080:a.com", ":8080:b.com" }, properties["ServerBindings"]);
+            Assert.Equal(-1, properties["MaxBandwidth"]);
+            properties["ServerState"] = 2;
+            Dictionary<string, object> root = new Dictionary<string, object>
+            {
+                { "Path", @"D:\shop" }, { "AppPoolId", "shop" },
+                { "ScriptMaps", new object[] { ".asp,asp.dll,5,GET", @".aspx,C:\WINDOWS\Microsoft.NET\Framework\v2.0.50727\aspnet_isapi.dll,1,GET,HEAD,POST" } }
+            };
+            WebSiteInfo read = iis6Assist.SiteInfo(key => properties.ContainsKey(key) ? properties[key] : null, key => root[key]);
+            Assert.Equal(new object[] { "shop", @"D:\shop", @"D:\log", "a.com b.com", 8080, "index.php index.htm", true, true, -1L, 100, "2.0.50727" },
+                new object[] { read.Name, read.SiteDir, read.SiteLogDir, read.Domain, read.Port, read.DefDoc, read.SiteStatus, read.IsSingleAppPool, read.BandLimit, read.ConnLimit, read.NetVer });
+        }
+
+        [Fact]
+        public void Iis6JobsStopAtTheMetabase()
+        {
+            IisTests.SetIisVersion(6, 0);
+            IISWebSiteManagement management = new IISWebSiteManagement();
+            Assert.True(management.ExistIIS());
+            // IIS://LOCALHOST/W3SVC cannot be opened under Mono: each job logs the error and gives its failure value.
+            Assert.Null(management.GetRootAccessRights());
+            Assert.NotEqual("IIS根节点访问权限已恢复默认", management.SetIISWebsiteRightsToDefault());
+            Assert.Equal(-1, management.GetConnectionTimeout());
+            Assert.False(new WebServerManager().ASPExist());
+            Assert.False(new Cysafen.Knight.Core.WebSvrController(WebSvrType.IIS).WebServer.PhpExist());
+            Assert.Null(new Cysafen.Knight.Core.WebSiteController(WebSvrType.IIS).WebSite.SiteInfo("shop"));
+            Assert.Empty(RefreshIis.Iismonitoring());
+            Assert.False(iis6Assist.EditExtends(true, "Gzip", "gzip.dll") || iis6Assist.IisGzip(true) || iis6Assist.AddFilter("shop", "f", "f.dll"));
+        }
+    }
+}
