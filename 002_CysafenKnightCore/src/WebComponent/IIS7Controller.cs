@@ -128,10 +128,11 @@ namespace Cysafen.Knight.Core.WebComponent
                 // Existing entries are keyed by name, so the old PHP entry is removed before a new
                 // one is created.
                 filterCollection.Remove(filterCollection.ChildElements["PHP"]); //需要先删除已有的
+            }
                 catchElement = filterCollection.CreateElement("filter");
                 catchElement["name"] = "PHP";
                 catchElement["path"] = ExtFile;
-            }
+                filterCollection.AddAt(0, catchElement);
 
 
             //设置CGI限制
@@ -139,16 +140,17 @@ namespace Cysafen.Knight.Core.WebComponent
             filterCollection = section.GetCollection();
             foreach (ConfigurationElement item in filterCollection)
             {
-                if (item.GetAttributeValue("description").ToString().ToUpper() == "PHP".ToLower())
+                if (item.GetAttributeValue("description").ToString().ToLower() == "PHP".ToLower())
                 {
                     filterCollection.Remove(item);//需要先删除已有的
+                    break;
+                }
+            }
                     catchElement = filterCollection.CreateElement("add");
                     catchElement["allowed"] = "true";
                     catchElement["path"] = ExtFile;
                     catchElement["description"] = "PHP";
-                    break;
-                }
-            }
+                    filterCollection.AddAt(0, catchElement);
 
             //站点处理程序
 
@@ -160,6 +162,7 @@ namespace Cysafen.Knight.Core.WebComponent
                 // The old PHP handler is removed so that only one entry named PHP remains after
                 // the insert below.
                 filterCollection.Remove(filterCollection.ChildElements["PHP"]);// 需要先删除已有的
+            }
                 catchElement = filterCollection.CreateElement("add");
                 catchElement["name"] = "PHP";
                 catchElement["path"] = "*.php";
@@ -175,7 +178,6 @@ namespace Cysafen.Knight.Core.WebComponent
                     catchElement["modules"] = "IsapiModule";
                 }
                 catchElement["scriptProcessor"] = ExtFile;
-            }
 
             // IIS uses the first handler that matches. Inserting at index 0 puts PHP ahead of the
             // catch-all static file handler.
