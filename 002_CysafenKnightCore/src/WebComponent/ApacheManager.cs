@@ -49,11 +49,23 @@ namespace Cysafen.Knight.Core.WebComponent
         }
 
         /// <summary>
-        /// 让运行中的 Apache 服务平滑重启以读取新配置
+        /// 运行中的 Apache 服务平滑重启以读取新配置
         /// </summary>
         protected override void Reload()
         {
-            Command.RunCommand(string.Format("\"{0}\" -k restart -n \"{1}\"", ApacheController.HttpdExe, ApacheController.ServiceName));
+            try
+            {
+                if (new ApacheController().Status())
+                {
+                    Command.RunCommand(string.Format("\"{0}\" -k restart -n \"{1}\"", ApacheController.HttpdExe, ApacheController.ServiceName));
+                }
+            }
+            catch (global::System.Exception ex)
+            {
+                // 配置已写入；服务状态读不到时（没有服务控制的系统上）不重启
+                Logs logs = new Logs();
+                logs.WriteLog(LogFile.Error, ex.Message);
+            }
         }
 
         #endregion
