@@ -145,12 +145,7 @@ namespace Cysafen.Knight.Core.WebComponent
                 {
                     return false;
                 }
-                Directory.CreateDirectory(site.SiteDir);
-                if (!string.IsNullOrEmpty(site.SiteLogDir))
-                {
-                    Directory.CreateDirectory(site.SiteLogDir);
-                }
-                Prepare(lines, site);
+                Ready(lines, site);
                 lines.InsertRange(InsertAt(lines), Marked(site, SiteBlock(site, new List<string>()), true));
                 return true;
             });
@@ -186,10 +181,8 @@ namespace Cysafen.Knight.Core.WebComponent
                 }
                 bool run;
                 List<string> old = Inner(lines, start, end, out run);
-                if (site.SiteDir != null) Directory.CreateDirectory(site.SiteDir);
-                if (!string.IsNullOrEmpty(site.SiteLogDir)) Directory.CreateDirectory(site.SiteLogDir);
-                Prepare(lines, site);
-                // Prepare 只会在站点段之前插入行
+                Ready(lines, site);
+                // 准备时可能在站点段之前加了行
                 Find(lines, oldName, out start, out end);
                 lines.RemoveRange(start, end - start + 1);
                 lines.InsertRange(start, Marked(site, SiteBlock(site, old), run));
@@ -389,6 +382,17 @@ namespace Cysafen.Knight.Core.WebComponent
             start = lines.FindIndex(l => Marker(l, "#Site=") == name);
             end = start < 0 ? -1 : lines.FindIndex(start, l => Marker(l, "#End=") == name);
             return start >= 0 && end > start;
+        }
+
+        /// <summary>建站点目录和日志目录（服务器不会自己建），再做写入站点前的准备</summary>
+        private void Ready(List<string> lines, WebSiteInfo site)
+        {
+            Directory.CreateDirectory(site.SiteDir);
+            if (!string.IsNullOrEmpty(site.SiteLogDir))
+            {
+                Directory.CreateDirectory(site.SiteLogDir);
+            }
+            Prepare(lines, site);
         }
 
         /// <summary>站点段内各行（停止的站点去掉注释），run 为是否在运行</summary>
