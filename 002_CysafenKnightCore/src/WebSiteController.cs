@@ -23,6 +23,12 @@ namespace Cysafen.Knight.Core
                 case WebSvrType.IIS:
                     WebSite = new IIS6Manager();
                     break;
+                case WebSvrType.Apache:
+                    WebSite = new ApacheManager();
+                    break;
+                case WebSvrType.Nginx:
+                    WebSite = new NginxManager();
+                    break;
             }
         }
         #endregion

@@ -21,6 +21,12 @@ namespace Cysafen.Knight.Core
                 case WebSvrType.IIS:
                     WebServer = new IISController();
                     break;
+                case WebSvrType.Apache:
+                    WebServer = new ApacheController();
+                    break;
+                case WebSvrType.Nginx:
+                    WebServer = new NginxController();
+                    break;
             }
         }
         #endregion
