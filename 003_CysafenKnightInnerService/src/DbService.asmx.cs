@@ -101,7 +101,7 @@ namespace Cysafen.Knight.InnerService
         [KnightSoapExtension]
         public ArrayList getTableList(string dbName)
         {
-            return MysqlManager.Instance.getTableList(dbName);
+            return MySqlManager.Instance.getTableList(dbName);
         }
         /// <summary>
         /// 获取所有MySql数据库的data路径
@@ -111,7 +111,7 @@ namespace Cysafen.Knight.InnerService
         [KnightSoapExtension]
         public string getDbPath()
         {
-            return MysqlManager.Instance.getDbPath();
+            return MySqlManager.Instance.getDbPath();
         }
         /// <summary>
         /// 获取mysql的大小
@@ -121,7 +121,7 @@ namespace Cysafen.Knight.InnerService
         [WebMethod(Description = "获取mysql的大小")]
         public long GetDirectoryLength(string dirPath)
         {
-            return MysqlManager.Instance.GetDirectoryLength(dirPath);
+            return MySqlManager.Instance.GetDirectoryLength(dirPath);
         }
         /// <summary>
         /// 获取可操作mysql的用户
@@ -131,7 +131,7 @@ namespace Cysafen.Knight.InnerService
         [KnightSoapExtension]
         public ArrayList GetDbUser(string dbName)
         {
-            return MysqlManager.Instance.GetDbUser(dbName);
+            return MySqlManager.Instance.GetDbUser(dbName);
         }
         /// <summary>
         /// 判断mysql用户是否存在
