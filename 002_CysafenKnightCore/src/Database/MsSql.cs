@@ -113,7 +113,7 @@ namespace Cysafen.Knight.Core.Database
 
         public override bool DataBaseZip(string dbName)
         {
-            return ExecBuilt(null, "N'DBCC SHRINKDATABASE (' + QUOTENAME(@p0) + N')'", dbName) > -1;
+            return ExecBuilt(null, "N'DBCC SHRINKDATABASE (' + QUOTENAME(@p0, '''') + N')'", dbName) > -1;
         }
 
         /// <summary>
