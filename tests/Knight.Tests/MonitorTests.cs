@@ -22,7 +22,7 @@ namespace Knight.Tests
         public void CpuAndNetworkRecordsHoldSamples()
         {
             Func<string>[] records = { CpuMonitor.Instance.DiskData, NetworkMonitor.Instance.NetSentData, NetworkMonitor.Instance.NetRecvData };
-            Thread.Sleep(2500);
+            for (int i = 0; i < 100 && !records.All(r => r().Contains("},{")); i++) Thread.Sleep(100);
             foreach (Func<string> record in records)
             {
                 Assert.Matches("^\\[" + Sample + "(," + Sample + ")+\\]$", record());

@@ -13,10 +13,10 @@ namespace Cysafen.Knight.Core.Security
         /// </summary>
         private static string[] SysDirs()
         {
-            string drive = Environment.GetEnvironmentVariable("SystemDrive") + "\\";
-            string windows = Environment.GetEnvironmentVariable("SystemRoot");
-            return new string[] { drive + "Documents and Settings", drive + "RECYCLER", drive + "System Volume Information",
-                Path.Combine(windows ?? string.Empty, "repair") };
+            string drive = Environment.GetEnvironmentVariable("SystemDrive") + Path.DirectorySeparatorChar;
+            string windows = Environment.GetEnvironmentVariable("SystemRoot") ?? string.Empty;
+            return new string[] { Path.Combine(drive, "Documents and Settings"), Path.Combine(drive, "RECYCLER"),
+                Path.Combine(drive, "System Volume Information"), Path.Combine(windows, "repair") };
         }
 
         /// <summary>
