@@ -1,3 +1,5 @@
+using System.Text;
+
 namespace Cysafen.Knight.KnightServer
 {
     /// <summary>
@@ -14,6 +16,19 @@ namespace Cysafen.Knight.KnightServer
             _bytes = bytes;
             _offset = offset;
             _length = length;
+        }
+
+        /// <summary>
+        /// 空行（头部结束）
+        /// </summary>
+        public bool IsEmpty
+        {
+            get { return _length == 0; }
+        }
+
+        public string GetString()
+        {
+            return Encoding.UTF8.GetString(_bytes, _offset, _length);
         }
     }
 }

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="src/DbService.asmx.cs" Class="Cysafen.Knight.InnerService.DbService" %>

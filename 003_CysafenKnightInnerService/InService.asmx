@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="src/InService.cs" Class="Cysafen.Knight.InnerService.InService" %>

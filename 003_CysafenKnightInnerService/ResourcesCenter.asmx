@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="src/ResourcesCenter.asmx.cs" Class="Cysafen.Knight.InnerService.ResourcesCenter" %>

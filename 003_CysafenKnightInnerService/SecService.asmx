@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="src/SecService.cs" Class="Cysafen.Knight.InnerService.SecService" %>

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="src/WebServerCtrl.asmx.cs" Class="Cysafen.Knight.InnerService.WebServerManager" %>
