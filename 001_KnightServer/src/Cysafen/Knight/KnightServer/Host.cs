@@ -27,11 +27,11 @@ namespace Cysafen.Knight.KnightServer
         }
 
         /// <summary>
-        /// 卸载 Web 应用程序域
+        /// Web 应用程序域（停止服务时卸载）
         /// </summary>
-        public void Unload()
+        public AppDomain Domain
         {
-            HttpRuntime.UnloadAppDomain();
+            get { return AppDomain.CurrentDomain; }
         }
 
         public override object InitializeLifetimeService()

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.ServiceProcess;
@@ -42,7 +43,7 @@ namespace Cysafen.Knight.KnightServer
             _socket.Close();
             try
             {
-                _host.Unload();
+                AppDomain.Unload(_host.Domain);
             }
             catch (AppDomainUnloadedException)
             {
@@ -50,11 +51,12 @@ namespace Cysafen.Knight.KnightServer
         }
 
         /// <summary>
-        /// 在 Web 应用程序的程序域中创建宿主
+        /// 在 Web 应用程序的程序域中创建宿主；目录以分隔符结尾，程序域的 BaseDirectory 也就如 IIS 下一样以它结尾
         /// </summary>
         private static Host CreateHost()
         {
-            return (Host)ApplicationHost.CreateApplicationHost(typeof(Host), "/", Config.GetRootPath());
+            string root = Config.GetRootPath().TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return (Host)ApplicationHost.CreateApplicationHost(typeof(Host), "/", root);
         }
 
         #endregion
