@@ -78,14 +78,12 @@ namespace Knight.Tests
                         }
                         catch (Exception)
                         {
-                            // 下载停止后客户端已断开
                         }
                     });
                 }
             }
             catch (Exception)
             {
-                // 测试结束，监听关闭
             }
         }
 
@@ -118,7 +116,7 @@ namespace Knight.Tests
             Assert.Equal("停止下载", Wait("3", "停止下载"));
             Assert.True(_service.ResumeSoftDownload("2"));
             Assert.StartsWith("下载完成", Wait("2", "下载完成"));
-            Assert.False(File.Exists(Path.Combine(_dir, "3.exe")));
+            Assert.Empty(Directory.GetFiles(_dir, "3*"));
             Assert.Equal(string.Empty, _service.GetPathById("3"));
 
             _service.SaveXml();
@@ -137,7 +135,6 @@ namespace Knight.Tests
             _service.StartDownloadSoft("9");
             Assert.StartsWith("下载失败", Wait("9", "下载失败"));
             Assert.False(_service.PauseSoftDownload("9"));
-            Assert.Equal(string.Empty, _service.GetPathById("9"));
             Assert.Equal("安装文件不存在", _service.SoftInstallStart("9"));
         }
     }

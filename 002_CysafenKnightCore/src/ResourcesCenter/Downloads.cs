@@ -45,7 +45,7 @@ namespace Cysafen.Knight.Core.ResourcesCenter
             {
                 _tasks[softId] = task;
             }
-            string file = null;
+            string file = null, part = null;
             try
             {
                 string url = new KnightConfig.KnightConfig().GetEnvironmentConfig("ResourcesCenter", "Url");
@@ -57,8 +57,10 @@ namespace Cysafen.Knight.Core.ResourcesCenter
                     if (string.IsNullOrEmpty(dir))
                         dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SoftDownloads");
                     Directory.CreateDirectory(dir);
+                    // 先写入本任务自己的临时文件：重新开始同一软件的下载时，被停止的旧任务不会碰到新任务的文件
                     file = Path.Combine(dir, softId + Extension(response.Headers["Content-Disposition"]));
-                    using (FileStream output = File.Create(file))
+                    part = file + "." + Guid.NewGuid().ToString("N") + ".part";
+                    using (FileStream output = File.Create(part))
                     {
                         byte[] buffer = new byte[8192];
                         long total = response.ContentLength, done = 0;
@@ -80,11 +82,13 @@ namespace Cysafen.Knight.Core.ResourcesCenter
                 }
                 if (task.Stopped)
                 {
-                    File.Delete(file);
+                    File.Delete(part);
                     GlobalEvent.SetMsg("停止下载");
                 }
                 else
                 {
+                    File.Delete(file);
+                    File.Move(part, file);
                     AppendFileNode(softId, file);
                     GlobalEvent.SetMsg("下载完成：" + file);
                 }
@@ -93,6 +97,8 @@ namespace Cysafen.Knight.Core.ResourcesCenter
             {
                 Logs logs = new Logs();
                 logs.WriteLog(LogFile.Error, ex.Message);
+                if (part != null)
+                    File.Delete(part);
                 GlobalEvent.SetMsg("下载失败：" + ex.Message);
             }
             finally
@@ -115,7 +121,7 @@ namespace Cysafen.Knight.Core.ResourcesCenter
             return i < 0 ? string.Empty : Path.GetExtension(disposition.Substring(i + 9).Trim('"', ' ', ';'));
         }
 
-        private DownloadTask Task(string thName)
+        private DownloadTask FindTask(string thName)
         {
             lock (_tasks)
             {
@@ -129,7 +135,7 @@ namespace Cysafen.Knight.Core.ResourcesCenter
         /// </summary>
         public bool PauseSoftDownload(string thName)
         {
-            DownloadTask task = Task(thName);
+            DownloadTask task = FindTask(thName);
             return task != null && task.Running.Reset();
         }
 
@@ -138,7 +144,7 @@ namespace Cysafen.Knight.Core.ResourcesCenter
         /// </summary>
         public bool ResumeSoftDownload(string thName)
         {
-            DownloadTask task = Task(thName);
+            DownloadTask task = FindTask(thName);
             return task != null && task.Running.Set();
         }
 
