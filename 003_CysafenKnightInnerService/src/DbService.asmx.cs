@@ -359,7 +359,7 @@ namespace Cysafen.Knight.InnerService
         [SoapHeader("_Uh", Direction = SoapHeaderDirection.In)]
         [KnightSoapExtension]
         [WebMethod(Description = "获取自动备份列表")]
-        public IList<TimingBackupInfo> GetBackupList()
+        public List<TimingBackupInfo> GetBackupList()
         {
             return new KnightConfig().GetBackUpList();
         }
@@ -410,7 +410,7 @@ namespace Cysafen.Knight.InnerService
         [SoapHeader("_Uh", Direction = SoapHeaderDirection.In)]
         [KnightSoapExtension]
         [WebMethod(Description = "获取备份文件")]
-        public IList<TimingBackupInfo> GetBackupInfo(int id)
+        public List<TimingBackupInfo> GetBackupInfo(int id)
         {
             KnightConfig config = new KnightConfig();
             if (string.IsNullOrEmpty(id.ToString()))
@@ -435,7 +435,7 @@ namespace Cysafen.Knight.InnerService
         /// <summary>
         /// 获取本地备份信息列表
         /// </summary>
-        public IList<TimingBackupInfo> GetLocalBackupList()
+        public List<TimingBackupInfo> GetLocalBackupList()
         {
             return new KnightConfig().GetBackUpList(-1, 2, -1, 1);
         }

@@ -675,7 +675,7 @@ namespace Cysafen.Knight.InnerService
         [WebMethod(Description = "获取ftp列表")]
         [SoapHeader("_Uh", Direction = System.Web.Services.Protocols.SoapHeaderDirection.In)]
         [KnightSoapExtension()]
-        public IList<Core.Ftp.FtpUser> GetFtpList()
+        public List<Core.Ftp.FtpUser> GetFtpList()
         {
             log4.Info("获取ftp列表");
             return Core.Ftp.FtpManager.Instance.GetUser();
@@ -748,7 +748,7 @@ namespace Cysafen.Knight.InnerService
         [WebMethod(Description = "获取Ftp用户列表")]
         [SoapHeader("_Uh", Direction = System.Web.Services.Protocols.SoapHeaderDirection.In)]
         [KnightSoapExtension()]
-        public IList<Core.Ftp.FtpUser> GetUser()
+        public List<Core.Ftp.FtpUser> GetUser()
         {
             log4.Info("获取Ftp用户列表");
             return Core.Ftp.FtpManager.Instance.GetUser();

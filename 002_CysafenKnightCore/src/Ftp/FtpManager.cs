@@ -89,7 +89,7 @@ namespace Cysafen.Knight.Core.Ftp
         /// <summary>
         /// 域内的全部Ftp用户
         /// </summary>
-        public IList<FtpUser> GetUser()
+        public List<FtpUser> GetUser()
         {
             List<FtpUser> users = new List<FtpUser>();
             List<string> lines = Load();

@@ -19,7 +19,7 @@ namespace Cysafen.Knight.Core.KnightConfig
         /// <summary>
         /// 所有备份任务
         /// </summary>
-        public IList<TimingBackupInfo> GetBackUpList()
+        public List<TimingBackupInfo> GetBackUpList()
         {
             return GetBackUpList(-1, -1, -1, -1);
         }
@@ -27,7 +27,7 @@ namespace Cysafen.Knight.Core.KnightConfig
         /// <summary>
         /// 按编号、IsBackup、State、Type 筛选备份任务，-1 表示不限
         /// </summary>
-        public IList<TimingBackupInfo> GetBackUpList(int id, int isBackup, int state, int type)
+        public List<TimingBackupInfo> GetBackUpList(int id, int isBackup, int state, int type)
         {
             List<TimingBackupInfo> list = new List<TimingBackupInfo>();
             try
@@ -58,7 +58,7 @@ namespace Cysafen.Knight.Core.KnightConfig
         /// <summary>
         /// 某编号的备份任务（没有时为空列表）
         /// </summary>
-        public IList<TimingBackupInfo> GetSingleInfo(int id)
+        public List<TimingBackupInfo> GetSingleInfo(int id)
         {
             return GetBackUpList(id, -1, -1, -1);
         }
