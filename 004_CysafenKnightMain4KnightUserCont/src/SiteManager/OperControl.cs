@@ -1,0 +1,9 @@
+namespace Cysafen.Knight.Main4.KnightUserControls
+{
+    /// <summary>
+    /// 站点操作控件，站点编辑窗体持有它
+    /// </summary>
+    public class OperControl
+    {
+    }
+}
