@@ -381,6 +381,7 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SecurityStrategy
             blackAlternatingStyle.BackColor = Color.WhiteSmoke;
             this.dataGridView1.AlternatingRowsDefaultCellStyle = blackAlternatingStyle;
             this.dataGridView1.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
+            this.dataGridView1.ContextMenuStrip = this.contextMenuBlack;
             this.dataGridView1.Columns.AddRange(new DataGridViewColumn[] {
             this.col,
             this.Column1,
@@ -446,6 +447,7 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SecurityStrategy
             whiteAlternatingStyle.BackColor = Color.WhiteSmoke;
             this.dataGridView2.AlternatingRowsDefaultCellStyle = whiteAlternatingStyle;
             this.dataGridView2.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
+            this.dataGridView2.ContextMenuStrip = this.contextMenuWhite;
             this.dataGridView2.Columns.AddRange(new DataGridViewColumn[] {
             this.dataGridViewTextBoxColumn1,
             this.dataGridViewTextBoxColumn2,
