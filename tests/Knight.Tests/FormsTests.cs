@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Threading;
+using System.ServiceProcess;
 using System.Windows.Forms;
 using Cysafen.Knight.Core.Common.Utility.IPsec;
 using Cysafen.Knight.KnightServer;
@@ -48,32 +47,30 @@ namespace Knight.Tests
             return (T)form.Controls.Find(name, true)[0];
         }
 
-        private static bool Listening(int port)
+        private static void Service(WebServer server, string name, params object[] args)
         {
-            try { using (new TcpClient("127.0.0.1", port)) return true; }
-            catch (SocketException) { return false; }
+            typeof(ServiceBase).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(server, args);
         }
 
         [Fact]
         public void SecurityDialogAddsListsEnablesStopsAndDeletesFilters()
         {
             string state = TestEnv.UseWindowsCommands();
-            string cfg = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "KnightServer.cfg");
+            string cfg = Path.Combine(Path.GetDirectoryName(typeof(WebServer).Assembly.Location), "KnightServer.cfg");
             string saved = File.Exists(cfg) ? File.ReadAllText(cfg) : null;
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             int port = ((IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
-            Config.SetPortNumber(port);
-            Process server = Process.Start(new ProcessStartInfo("mono-service", "--no-daemon -l:" + Path.Combine(state, "ks.lock") + " \"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "KnightServer.exe") + "\"") { UseShellExecute = false });
+            File.WriteAllText(cfg, "PortNumber=" + port + "\nRootPath=" + Path.Combine(TestEnv.Root, "003_CysafenKnightInnerService") + "\n");
+            WebServer server = new WebServer();
+            Service(server, "OnStart", (object)new string[0]);
             Settings.Default["InServiceUrl"] = "http://127.0.0.1:" + port + "/InService.asmx";
             Settings.Default["SecServiceUrl"] = "http://127.0.0.1:" + port + "/SecService.asmx";
             System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 100 };
             answer.Tick += Answer;
             try
             {
-                for (int i = 0; i < 300 && !Listening(port); i++)
-                    Thread.Sleep(100);
                 List<string> logs = new List<string>();
                 FrmSecurityManagement form = new FrmSecurityManagement(delegate { logs.Add(new SS().GetLogs()); });
                 form.Show();
@@ -119,8 +116,7 @@ namespace Knight.Tests
             {
                 answer.Dispose();
                 Settings.Default.Reload();
-                server.Kill();
-                server.WaitForExit();
+                Service(server, "OnStop");
                 if (saved == null) File.Delete(cfg); else File.WriteAllText(cfg, saved);
                 Directory.Delete(state, true);
             }
