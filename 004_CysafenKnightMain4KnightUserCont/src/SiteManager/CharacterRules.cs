@@ -2,7 +2,7 @@ using System.Drawing;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
-namespace Cysafen.Knight.Main4.KnightUserControls
+namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
 {
     /// <summary>
     /// 名称的字符规则
