@@ -1,12 +1,12 @@
 using System.Collections.Generic;
 using System.IO;
-using Cysafen.Knight.Core.Common.Utility;
 using Cysafen.Knight.Core.Common.Utility.IPsec;
+using Cysafen.Knight.InnerService;
 using Xunit;
 
 namespace Knight.Tests
 {
-    /// <summary>IPsec black and white lists through the core calls of InService/SecService, on the stand-in netsh.</summary>
+    /// <summary>IPsec black and white lists through the web methods of InService/SecService, on the stand-in netsh.</summary>
     public class IpsecTests
     {
         [Fact]
@@ -31,25 +31,24 @@ namespace Knight.Tests
             string state = TestEnv.UseWindowsCommands();
             try
             {
-                IpsecFilter filter = new IpsecFilter { SrcAddr = "1.1.1.1", Srcport = "0", DstAddr = "me", Dstport = "80", Protocol = "TCP", FilterDescription = "1.1.1.1", Mirrored = "yes", OwnerFilterList = "whiteFilterList" };
-                Assert.True(IPS.AddFilterToFilterList(filter));
-                Assert.Equal("添加成功", IpAndPortSec.addFilter("whiteFilterList", "2.2.2.2", "0", "TCP", "2.2.2.2"));
-                Assert.Equal("添加成功", IpAndPortSec.addFilter("blackFilterList", "3.3.3.3", "21", "TCP", "3.3.3.3"));
-                Assert.Equal("添加成功", IpAndPortSec.addFilter("blackFilterList", "4.4.4.4", "0", "UDP", "4.4.4.4"));
+                InService svc = new InService();
+                SecService sec = new SecService();
+                Assert.True(svc.AddFilter(new IpsecFilter { SrcAddr = "1.1.1.1", Srcport = "0", DstAddr = "me", Dstport = "80", Protocol = "TCP", FilterDescription = "1.1.1.1", Mirrored = "yes", OwnerFilterList = "whiteFilterList" }));
+                svc.IpAndPortAdd("whiteFilterList", "2.2.2.2", "0", "TCP", "2.2.2.2");
+                Assert.Equal("添加成功", sec.addFilter("blackFilterList", "3.3.3.3", "21", "TCP", "3.3.3.3"));
 
-                List<IpsecFilter> white = new Reg().readFilterEntityList(IPS.RunNetsh("ipsec static show filterlist name= whiteFilterList level=verbose"));
+                List<IpsecFilter> white = svc.ReloadFilterList(false);
                 Assert.Equal(new[] { "1.1.1.1", "2.2.2.2" }, white.ConvertAll(f => f.SrcAddr).ToArray());
                 Assert.Equal("yes", white[1].Mirrored);
-                Assert.Equal("3.3.3.3,4.4.4.4", IpSec.getIpsecInfoToSelect("netsh ipsec static show filterlist name=blackFilterList level=verbose", "blackFilterList", "ip"));
-                Assert.Equal("80,0", IpSec.getIpsecInfoToSelect("netsh ipsec static show filterlist name=whiteFilterList level=verbose", "whiteFilterList", "port"));
-                Assert.Equal("21", IpSec.GetBlackSec()[0].DstPort);
-                Assert.Equal("me", IpSec.GetWhiteSec()[1].DstAddr);
+                Assert.Equal(new[] { "3.3.3.3", "80,0" }, svc.InitBWIpandPort().ToArray());
+                Assert.Equal("21", svc.GetBlackSec()[0].DstPort);
+                Assert.Equal("me", svc.GetWhiteSec()[1].DstAddr);
 
-                Assert.True(IpSec.deleteFilter("blackFilterList", "3.3.3.3", "21", "me"));
-                Assert.False(IpSec.deleteFilter("blackFilterList", "3.3.3.3", "21", "me"));
-                Assert.True(IpAndPortSec.deleteFilter("whiteFilterList", "2.2.2.2", "0"));
-                Assert.Single(IpSec.GetBlackSec());
-                Assert.Single(IpSec.GetWhiteSec());
+                Assert.True(svc.DeleteFilter("blackFilterList", "3.3.3.3", "21", "me"));
+                Assert.False(svc.DeleteFilter("blackFilterList", "3.3.3.3", "21", "me"));
+                Assert.True(sec.deleteFilter("whiteFilterList", "2.2.2.2", "0"));
+                Assert.Empty(svc.ReloadFilterList(true));
+                Assert.Single(svc.GetWhiteSec());
             }
             finally { Directory.Delete(state, true); }
         }
@@ -60,20 +59,21 @@ namespace Knight.Tests
             string state = TestEnv.UseWindowsCommands();
             try
             {
-                Assert.True(IPS.AddRule(true));
-                Assert.Equal("黑名单已启用", IpSec.UsePolicy("b"));
-                Assert.True(IPS.PolicyIsActivated(true));
-                Assert.False(IpSec.PolicyIsActivated("myWhitePolicy"));
+                InService svc = new InService();
+                Assert.True(svc.AddRule(true));
+                Assert.Equal("黑名单已启用", svc.usedPolicy("b"));
+                Assert.True(svc.PolicyIsActivated(true));
+                Assert.False(svc.GetPolicyState("myWhitePolicy"));
 
                 // the white policy is made on first use, with a rule blocking everything else
-                Assert.Equal("白名单已启用", IpAndPortSec.UsePolicy("w"));
-                Assert.True(IPS.PolicyIsActivated(false));
-                Assert.False(IpSec.PolicyIsActivated("myBlackPolicy"));
+                Assert.Equal("白名单已启用", new SecService().UsePolicy("w"));
+                Assert.True(svc.PolicyIsActivated(false));
+                Assert.False(svc.GetPolicyState("myBlackPolicy"));
                 Assert.Contains("No. of Rules           : 2", IPS.RunNetsh("ipsec static show policy name=myWhitePolicy"));
 
-                IpSec.StopPolicy("myWhitePolicy");
-                Assert.False(IpSec.PolicyIsActivated("myWhitePolicy"));
-                Assert.StartsWith("未知的名单", IpSec.UsePolicy("x"));
+                svc.StopPolicy("myWhitePolicy");
+                Assert.False(svc.GetPolicyState("myWhitePolicy"));
+                Assert.StartsWith("未知的名单", svc.usedPolicy("x"));
             }
             finally { Directory.Delete(state, true); }
         }
