@@ -2,26 +2,24 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Threading;
 using Cysafen.Knight.Entity;
-using Cysafen.Knight.InnerService.CommonMonitor;
+using Cysafen.Knight.InnerService;
 using Xunit;
 
 namespace Knight.Tests
 {
-    /// <summary>
-    /// 监视记录（InService.CpuUsage、DiskReadRecord ... NetRecvRecord 调用的监视器）和应用程序池 CPU 使用率。
-    /// </summary>
+    /// <summary>InService 的监视记录和应用程序池 CPU 使用率，Common 的 ThreadTimer、SendLog、Report。</summary>
     public class MonitorTests
     {
+        private readonly InService _svc = new InService();
         private const string Sample = @"\{'Time':'\d\d:\d\d:\d\d','Value':\d+\.\d\d\}";
 
         /// <summary>Processor 与 Network Interface 计数器 Mono 可读：两次采样后是图表格式的样本列表。</summary>
         [Fact]
         public void CpuAndNetworkRecordsHoldSamples()
         {
-            Func<string>[] records = { CpuMonitor.Instance.DiskData, NetworkMonitor.Instance.NetSentData, NetworkMonitor.Instance.NetRecvData };
+            Func<string>[] records = { _svc.CpuUsage, _svc.NetSentRecord, _svc.NetRecvRecord };
             for (int i = 0; i < 100 && !records.All(r => r().Contains("},{")); i++) Thread.Sleep(100);
             foreach (Func<string> record in records)
             {
@@ -33,8 +31,7 @@ namespace Knight.Tests
         [Fact]
         public void UnreadableCountersGiveTheMessage()
         {
-            string[] results = { MemoryMonitor.Instance.GetPhysicMemoryData(), MemoryMonitor.Instance.GetVirtualMemoryData(),
-                DiskMonitor.Instance.GetDiskReadData(), DiskMonitor.Instance.GetDiskWriteData() };
+            string[] results = { _svc.PhyMemoryRecord(), _svc.VirtualMemoryRecord(), _svc.DiskReadRecord(), _svc.DiskWriteRecord() };
             string errors = File.ReadAllText(Path.Combine(Logs.LogPath, "Error.log"));
             foreach (string result in results)
             {
@@ -44,11 +41,11 @@ namespace Knight.Tests
         }
 
         /// <summary>
-        /// w3wp 工作进程（这里是名为 w3wp 的忙循环进程）逐个列出；池名来自 WMI、Mono 下为空，
-        /// Mono 读别的进程的处理器时间为 0，所以只查范围。
+        /// ThreadTimer 缓存 w3wp 进程（这里是忙循环）的 CPU 使用率，CPUUsage 读出（池名来自 WMI、Mono 下为空；
+        /// Mono 读别的进程的处理器时间为 0）。厂商地址这里解析不了：SendLog/Report 返回 false。
         /// </summary>
         [Fact]
-        public void RefreshApppoolMeasuresWorkerProcesses()
+        public void ThreadTimerMeasuresWorkerProcesses()
         {
             string dir = TestEnv.TempDir();
             string exe = Path.Combine(dir, "w3wp");
@@ -59,7 +56,8 @@ namespace Knight.Tests
                 try
                 {
                     Thread.Sleep(300);
-                    AppPoolInfo info = Cysafen.Knight.Core.System.CPUUsage.RefreshApppool().Single(a => a.PID == busy.Id);
+                    new Common().ThreadTimer();
+                    AppPoolInfo info = _svc.CPUUsage().Single(a => a.PID == busy.Id);
                     Assert.InRange(info.CpuUsage, 0, 100.0);
                     Assert.Equal(string.Empty, info.Name);
                 }
@@ -69,7 +67,10 @@ namespace Knight.Tests
                     Directory.Delete(dir, true);
                 }
             }
-            Assert.Empty(Cysafen.Knight.Core.System.CPUUsage.RefreshApppool());
+            new Common().ThreadTimer();
+            Assert.Empty(_svc.CPUUsage());
+            Assert.False(new Common().SendLog());
+            Assert.False(new Common().Report());
         }
     }
 }

@@ -2,22 +2,21 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
-using Cysafen.Knight.Core;
 using Cysafen.Knight.Core.Security;
+using Cysafen.Knight.InnerService;
 using Microsoft.Win32;
 using Reg = Microsoft.Win32.Registry;
-using Log = Cysafen.Knight.Core.Security.Log;
 using Xunit;
 
 namespace Knight.Tests
 {
-    // InService's hardening jobs and SecService's through the core calls they make (the service files compile
-    // once every issue is done).
+    // InService's hardening jobs and SecService's through their web methods.
     public class SecurityTests : IDisposable
     {
         private readonly List<KeyValuePair<RegistryKey, string>> _keys = new List<KeyValuePair<RegistryKey, string>>();
         private readonly string _state = TestEnv.UseWindowsCommands();
-        private readonly SafeSecurity _sec = SafeSecurity.Instance;
+        private readonly InService _in = new InService();
+        private readonly SecService _sec = new SecService();
 
         public void Dispose()
         {
@@ -42,18 +41,18 @@ namespace Knight.Tests
         [Fact]
         public void FirewallPortsAddedAndDeleted()
         {
-            Assert.Equal("已向防火墙添加端口8080(UDP)", _sec.NetFwAddPorts("knight test", 8080, "UDP"));
+            Assert.Equal("已向防火墙添加端口8080(UDP)", _in.NetFwAddPorts("knight test", 8080, "UDP"));
             Assert.Contains("UDP\t8080\tknight test", State("firewall-ports.txt"));
-            Assert.Equal("已从防火墙删除端口8080(UDP)", _sec.NetFwDelApps(8080, "UDP"));
-            Assert.StartsWith("删除端口失败：", _sec.NetFwDelApps(8080, "UDP"));
+            Assert.Equal("已从防火墙删除端口8080(UDP)", _in.NetFwDelApps(8080, "UDP"));
+            Assert.StartsWith("删除端口失败：", _in.NetFwDelApps(8080, "UDP"));
         }
 
         [Fact]
         public void ComponentsUnregisteredAndProgIdsRemoved()
         {
             foreach (string id in new[] { "WScript.Shell", "WScript.Shell.1", "Shell.Application" }) Key(Reg.ClassesRoot, id);
-            Assert.Equal("已删除组件WScript.Shell", _sec.DelWscript());
-            Assert.Equal("已删除组件Shell.Application", _sec.Delhell());
+            Assert.Equal("已删除组件WScript.Shell", _in.DelWscript());
+            Assert.Equal("已删除组件Shell.Application", _in.Delhell());
             Assert.Null(Reg.ClassesRoot.OpenSubKey("WScript.Shell.1"));
             Assert.Null(Reg.ClassesRoot.OpenSubKey("Shell.Application"));
             Assert.Equal("wshom.ocx\nshell32.dll\n", State("regsvr32-unregistered.txt"));
@@ -65,11 +64,11 @@ namespace Knight.Tests
             string netbt = @"SYSTEM\CurrentControlSet\Services\NetBT\Parameters", lanman = @"SYSTEM\CurrentControlSet\Services\lanmanserver\parameters";
             string[] keys = { netbt + @"\Interfaces\Tcpip_{KNIGHT-TEST}", lanman, @"SOFTWARE\Microsoft\Ole", @"SYSTEM\CurrentControlSet\Services\W3SVC\Parameters\Script Map" };
             foreach (string key in keys) Key(Reg.LocalMachine, key);
-            Assert.Equal("已关闭445端口，重启后生效", _sec.Close445());
-            Assert.Equal("已关闭139端口", _sec.Close139());
-            Assert.Equal("已防止Access数据库被下载", _sec.AccessDown());
-            Assert.Equal("已禁用DCOM，重启后生效", _sec.DisableDcom());
-            Assert.Equal("已禁用默认共享，重启后生效", _sec.ProShare());
+            Assert.Equal("已关闭445端口，重启后生效", _in.Close445());
+            Assert.Equal("已关闭139端口", _in.Close139());
+            Assert.Equal("已防止Access数据库被下载", _in.AccessDown());
+            Assert.Equal("已禁用DCOM，重启后生效", _in.DisableDcom());
+            Assert.Equal("已禁用默认共享，重启后生效", _in.ProShare());
             Assert.Equal(0, Val(netbt, "SMBDeviceEnabled"));
             Assert.Equal(2, Val(keys[0], "NetbiosOptions"));
             Assert.Equal("N", Val(keys[2], "EnableDCOM"));
@@ -82,10 +81,10 @@ namespace Knight.Tests
         public void DiskAccessOnCacls()
         {
             string disk = TestEnv.TempDir();
-            Assert.Equal("已设置磁盘" + disk + "的权限", _sec.Diskaccess(disk, "R"));
+            Assert.Equal("已设置磁盘" + disk + "的权限", _in.Diskaccess(disk, "R"));
             Assert.Equal(disk + "\tEveryone\tR\n", State("cacls.txt"));
-            Assert.Equal("设置磁盘权限失败：Invalid arguments.", _sec.Diskaccess(disk, "X"));
-            Assert.Equal("磁盘Q不存在", _sec.Diskaccess("Q", "R"));
+            Assert.Equal("设置磁盘权限失败：Invalid arguments.", _in.Diskaccess(disk, "X"));
+            Assert.Equal("磁盘Q不存在", _in.Diskaccess("Q", "R"));
             Directory.Delete(disk);
         }
 
@@ -100,11 +99,12 @@ namespace Knight.Tests
             Environment.SetEnvironmentVariable("SystemRoot", Path.Combine(drive, "Windows"));
             try
             {
-                Thread trd = new Thread(SecurityPolicy.SetSysDir) { Name = Guid.NewGuid().ToString() };
-                trd.Start();
-                trd.Join();
-                Assert.Equal("系统目录权限设置完成，共设置2个目录", GlobalEvent.GetMsg(trd.Name));
-                Assert.Equal(docs + "\tAdministrators\tF\n" + docs + "\tSYSTEM\tF\n" + repair + "\tAdministrators\tF\n" + repair + "\tSYSTEM\tF\n", State("cacls.txt"));
+                string name = _sec.sysDir();
+                for (int i = 0; i < 100 && !_sec.GetMsg(name).Contains("完成"); i++) Thread.Sleep(50);
+                Assert.Equal("系统目录权限设置完成，共设置2个目录", _sec.GetMsg(name));
+                _sec.SetDirAdministrator(drive);
+                Assert.Equal(docs + "\tAdministrators\tF\n" + docs + "\tSYSTEM\tF\n" + repair + "\tAdministrators\tF\n" + repair + "\tSYSTEM\tF\n"
+                    + drive + "\tAdministrators\tF\n" + drive + "\tSYSTEM\tF\n", State("cacls.txt"));
                 Assert.False(FileSecurityOper.setAdminACLByPath(Path.Combine(drive, "missing")));
             }
             finally
@@ -120,12 +120,12 @@ namespace Knight.Tests
         {
             string file = Path.Combine(Cysafen.Knight.Entity.Logs.LogPath, "Security.log");
             File.Delete(file);
-            Assert.Equal(string.Empty, Log.GetLogs());
-            Log.Append("添加IP白名单");
-            Log.Append("删除IP安全策略");
-            Assert.Matches(@"^\S+ \S+ 添加IP白名单\r?\n\S+ \S+ 删除IP安全策略\r?\n$", Log.GetLogs());
+            Assert.Equal(string.Empty, _sec.GetLogs());
+            _sec.AppendLog("添加IP白名单");
+            _sec.AppendLog("删除IP安全策略");
+            Assert.Matches(@"^\S+ \S+ 添加IP白名单\r?\n\S+ \S+ 删除IP安全策略\r?\n$", _sec.GetLogs());
             File.Delete(file);
-            Assert.True(new AuditPolicy().SetAuditPolicy());
+            Assert.True(_in.SetAuditPolicy());
             Assert.Contains("AuditLogonEvents = 3", State("secedit-audit.txt"));
         }
     }

@@ -8,16 +8,17 @@ using System.Net.Sockets;
 using System.Threading;
 using Cysafen.Knight.Core;
 using Cysafen.Knight.Core.Common;
-using Cysafen.Knight.Core.Security;
 using Cysafen.Knight.Core.System;
 using Cysafen.Knight.Entity;
+using Cysafen.Knight.InnerService;
 using Cysafen.Knight.InnerService.Helper;
+using Crypto = Cysafen.Knight.InnerService.Helper.Common;
 using Microsoft.Win32;
 using Xunit;
 
 namespace Knight.Tests
 {
-    // InService's system jobs through the core calls it makes (InService compiles once every issue is done).
+    // InService's system jobs through its web methods; core calls no web method makes, directly.
     public class SystemTests : IDisposable
     {
         private readonly List<string> _keys = new List<string>();
@@ -25,6 +26,7 @@ namespace Knight.Tests
         private readonly string _cfg = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Config/KnightConfig.xml");
         private readonly string _savedCfg;
         private static readonly RegistryKey Lm = Microsoft.Win32.Registry.LocalMachine;
+        private readonly InService _svc = new InService();
 
         public SystemTests()
         {
@@ -54,18 +56,15 @@ namespace Knight.Tests
 
         private static object Val(string path, string name) { using (RegistryKey k = Lm.OpenSubKey(path)) return k.GetValue(name); }
 
-        private static string Token(string s) { return EncryptManager.EncryptTokenForPassword(s); }
-
         private string Cmds() { string state = TestEnv.UseWindowsCommands(); _dirs.Add(state); return state; }
 
         [Fact]
         public void AdminLoginFailsUntilAdminEditSavedTheAccount()
         {
-            // AdminLogin: saved tokens compared with the tokens of what is given; no default account.
-            Assert.NotEqual(Token("admin"), Configuration.Instance.User());
-            Assert.True(Configuration.Instance.UserInfo(Token("admin"), Token("s3cret")));
-            Assert.Equal(Token("admin"), Configuration.Instance.User());
-            Assert.Equal(Token("s3cret"), Configuration.Instance.Pwd());
+            Assert.False(_svc.AdminLogin("admin", "s3cret"));
+            Assert.True(_svc.AdminEdit("admin", "s3cret"));
+            Assert.True(_svc.AdminLogin("admin", "s3cret"));
+            Assert.False(_svc.AdminLogin("admin", "wrong"));
             Assert.DoesNotContain("s3cret", File.ReadAllText(_cfg));
         }
 
@@ -75,20 +74,20 @@ namespace Knight.Tests
             Thread t = new Thread(() => GlobalEvent.SetMsg("正在添加站点信息")) { Name = Guid.NewGuid().ToString() };
             t.Start();
             t.Join();
-            Assert.Equal("正在添加站点信息", GlobalEvent.GetMsg(t.Name));
-            GlobalEvent.ClearMsg(t.Name);
-            Assert.Equal(string.Empty, GlobalEvent.GetMsg(t.Name));
+            Assert.Equal("正在添加站点信息", _svc.GetMsg(t.Name));
+            Assert.Equal("正在添加站点信息", _svc.GlobalMsg());
+            _svc.ClearMsg(t.Name);
+            Assert.Equal(string.Empty, _svc.GetMsg(t.Name));
         }
 
         [Fact]
         public void SysInfoAndReboot()
         {
-            SystemInformation info = SystemManager.GetSystemInformation();
+            SystemInformation info = _svc.SysInfo();
             Assert.Equal(Environment.MachineName, info.MachineName);
             Assert.True(info.ProcessorCount > 0 && info.PhysicalMemory > 0 && info.OSVersion.Length > 0);
-
             string state = Cmds();
-            SystemManager.Restart();
+            _svc.SystemReboot();
             Assert.StartsWith("restart", File.ReadAllText(Path.Combine(state, "shutdown.txt")));
         }
 
@@ -96,56 +95,51 @@ namespace Knight.Tests
         public void RemoteDesktopPortAndSwitchOnTheRegistry()
         {
             string ts = @"SYSTEM\CurrentControlSet\Control\Terminal Server";
-            // Missing keys: the port reads 0 and setting it throws (RemoteDesktopPortEdt turns that into false).
             if (Lm.OpenSubKey(ts) == null)
             {
-                Assert.Equal(0, RemoteDesktop.Port);
-                Assert.ThrowsAny<Exception>(() => RemoteDesktop.Port = 3390);
+                Assert.Equal(0, _svc.RemoteDesktopPort());
+                Assert.False(_svc.RemoteDesktopPortEdt(3390));
             }
             Key(ts).SetValue("fDenyTSConnections", 1);
             Key(ts + @"\WinStations\RDP-Tcp").SetValue("PortNumber", 3389);
-            Assert.Equal(3389, RemoteDesktop.Port);
-            RemoteDesktop.Port = 13389;
-            Assert.Equal(13389, RemoteDesktop.Port);
-            Assert.False(RemoteDesktop.Enabled);
-            RemoteDesktop.Enabled = true;
-            Assert.True(RemoteDesktop.Enabled);
+            Assert.True(_svc.RemoteDesktopPortEdt(13389));
+            Assert.Equal(13389, _svc.RemoteDesktopPort());
+            Assert.False(_svc.RemoteDesktopState());
+            Assert.True(_svc.RemoteDesktopConfig(true));
+            Assert.True(_svc.RemoteDesktopState());
         }
 
         [Fact]
         public void FirewallModePortsAndPrograms()
         {
             Cmds();
-            Assert.True(Firewall.Enabled);
-            Firewall.Enabled = false;
-            Assert.False(Firewall.Enabled);
-            Assert.True(Firewall.AddPort("8080", 8080));
-            Assert.True(Firewall.AddPort("8081", 8081));
-            Assert.True(Firewall.RemovePort(8080));
-            Assert.False(Firewall.RemovePort(8080));
-            Assert.True(Firewall.AddAplication("my app.exe", @"C:\Program Files\my app.exe"));
-            Assert.True(Firewall.RemoveApplication(@"C:\Program Files\my app.exe"));
-            Assert.False(Firewall.RemoveApplication(@"C:\none.exe"));
+            Assert.True(_svc.FirewallEnable());
+            _svc.FirewallConfig(false);
+            Assert.False(_svc.FirewallEnable());
+            Assert.True(_svc.FirewallPortRuleConfig(8080, true));
+            Assert.True(_svc.FirewallPortRuleConfig(8081, true));
+            Assert.True(_svc.FirewallPortRuleConfig(8080, false));
+            Assert.False(_svc.FirewallPortRuleConfig(8080, false));
+            Assert.True(_svc.FirewallApplicationRuleConfig(@"C:\Program Files\my app.exe", true));
+            Assert.True(_svc.FirewallApplicationRuleConfig(@"C:\Program Files\my app.exe", false));
+            Assert.False(_svc.FirewallApplicationRuleConfig(@"C:\none.exe", false));
         }
 
         [Fact]
         public void ProcessListKillAndRestart()
         {
-            string dir = TestEnv.TempDir();
+            string dir = TestEnv.TempDir(), exe = Path.Combine(dir, "knightsleep");
             _dirs.Add(dir);
-            string exe = Path.Combine(dir, "knightsleep");
             File.Copy("/bin/sleep", exe);
             Process first = Process.Start(exe, "60"), second = Process.Start(exe, "60");
             Thread.Sleep(300);
-
-            ProcessInfo[] mine = SystemProcess.ProcessList().Cast<ProcessInfo>().Where(p => p.ProcessName == "knightsleep").ToArray();
+            ProcessInfo[] mine = _svc.ProcList().Cast<ProcessInfo>().Where(p => p.ProcessName == "knightsleep").ToArray();
             Assert.Equal(new[] { first.Id, second.Id }.OrderBy(i => i), mine.Select(p => p.PID).OrderBy(i => i));
             Assert.True(SystemProcess.ExistProcess("knightsleep"));
             Assert.Equal(exe, SystemProcess.GetPathByName("knightsleep"));
-
-            Assert.True(SystemProcess.Kill(first.Id));
+            Assert.True(_svc.ProcKill(first.Id));
             Assert.True(first.WaitForExit(5000));
-            Assert.False(SystemProcess.Kill(first.Id));
+            Assert.False(_svc.ProcKill(first.Id));
             Assert.True(SystemProcess.Kill("knightsleep"));
             Assert.True(second.WaitForExit(5000));
             Assert.False(SystemProcess.ReStartProcess("knightsleep"));
@@ -155,13 +149,13 @@ namespace Knight.Tests
         [Fact]
         public void ServicesCreateDeleteAndStartModes()
         {
+            // OsSvrList/Start/Stop rest on ServiceController, which Mono lacks (Windows-only).
+            Assert.Throws<NotImplementedException>(() => _svc.OsSvrList());
             string state = Cmds();
-            // sc create runs; the service's start then needs ServiceController, which Mono lacks (Windows-only).
+            // sc create runs; the start after it needs ServiceController.
             Assert.Throws<NotImplementedException>(() => SystemService.CreateService("KnightTest", @"C:\Knight\svc.exe", "Knight test"));
             Assert.Contains("KnightTest\tC:\\Knight\\svc.exe\tKnight test\tauto", File.ReadAllText(Path.Combine(state, "services.txt")));
             Assert.False(SystemService.CreateService("KnightTest", "x", "again"));
-
-            // Start modes on the registry.
             Key(@"SYSTEM\CurrentControlSet\Services\KnightTest").SetValue("Start", 3);
             SystemService.SetStartMode("KnightTest", 0);
             Assert.Equal("自动", SystemService.GetServiceStartMode("KnightTest"));
@@ -178,20 +172,22 @@ namespace Knight.Tests
             using (RegistryKey k = Key(root + "KnightA")) { k.SetValue("DisplayName", "Knight A"); k.SetValue("DisplayVersion", "1.2"); }
             using (RegistryKey k = Key(root + "KnightB")) { k.SetValue("DisplayName", "Knight B"); k.SetValue("Publisher", "Cysafen"); }
             Key(root + "KB123").Close();
-            SoftwareInfo[] list = Software.GetSoftwareList().Cast<SoftwareInfo>().Where(s => s.Name.StartsWith("Knight")).ToArray();
+            SoftwareInfo[] list = _svc.OsSoftList().Cast<SoftwareInfo>().Where(s => s.Name.StartsWith("Knight")).ToArray();
             Assert.Equal(new[] { "Knight A", "Knight B" }, list.Select(s => s.Name).OrderBy(n => n));
             Assert.Equal("1.2", list.First(s => s.Name == "Knight A").Version);
         }
 
         [Fact]
-        public void PortUsedWhileAListenerHoldsIt()
+        public void DiskChartAndUsedPort()
         {
+            string drive = @"\{'DriveFormat':'[^']*','Name':'[^']+','TotalFreeSpace':[\d.]+,'TotalSize':[\d.]+,'VolumeLabel':'[^']+'\}";
+            Assert.Matches("^\\[" + drive + "(," + drive + ")*\\]$", _svc.GetDiskUsedChart());
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            Assert.True(CommonCommand.IsPortUsed(port));
+            Assert.True(_svc.IsUsedPort(port));
             listener.Stop();
-            Assert.False(CommonCommand.IsPortUsed(port));
+            Assert.False(_svc.IsUsedPort(port));
         }
 
         [Fact]
@@ -212,35 +208,32 @@ namespace Knight.Tests
         [Fact]
         public void SecurityOptionsOnTheRegistryAndGuest()
         {
-            string state = Cmds();
-            string control = @"SYSTEM\CurrentControlSet\Control";
-            Key(control + @"\SecurePipeServers\winreg").Close();
+            string state = Cmds(), control = @"SYSTEM\CurrentControlSet\Control", winreg = control + @"\SecurePipeServers\winreg";
+            Key(winreg).Close();
             Key(@"SYSTEM\CurrentControlSet\Services\lanmanserver").Close();
             Key(@"SYSTEM\ControlSet001\Services\lanmanserver").Close();
-            SecurityOptions o = SecurityOptions.instance;
-            // Restoring before the key exists gives the exception's message.
-            if (Lm.OpenSubKey(control + @"\Lsa") == null) Assert.NotEqual("True", o.ForbidPZ());
-            Assert.Equal("True", o.AllowGuest());
+            // Before the key exists the call gives the exception's message.
+            if (Lm.OpenSubKey(control + @"\Lsa") == null) Assert.NotEqual("True", _svc.ForbidPZ());
+            Assert.Equal("True", _svc.AllowGuest());
             Assert.Contains("Guest\t\tyes", File.ReadAllText(Path.Combine(state, "users.txt")));
-            Assert.Equal("True", o.ForbidGuest());
+            Assert.Equal("True", _svc.ForbidGuest());
             Assert.Contains("Guest\t\tno", File.ReadAllText(Path.Combine(state, "users.txt")));
-            Assert.Equal("True", o.AllowPZ());
+            Assert.Equal("True", _svc.AllowPZ());
             Assert.Equal(1, Val(control + @"\Lsa", "DisableDomainCreds"));
-            Assert.Equal("True", o.ForbidPZ());
+            Assert.Equal("True", _svc.ForbidPZ());
             Assert.Equal(0, Val(control + @"\Lsa", "DisableDomainCreds"));
-            Assert.Equal("True", o.DelGX());
+            Assert.Equal("True", _svc.DelGX());
             Assert.Equal("", Val(@"SYSTEM\ControlSet001\Services\lanmanserver\parameters", "NullSessionShares"));
-            Assert.Equal("True", o.DelMMGD());
+            Assert.Equal("True", _svc.DelMMGD());
             Assert.Equal("", Val(@"SYSTEM\CurrentControlSet\Services\lanmanserver\parameters", "NullSessionPipes"));
-            string winreg = control + @"\SecurePipeServers\winreg\";
-            Assert.Equal("True", o.SetPath());
-            Assert.Empty((string[])Val(winreg + "AllowedExactPaths", "Machine"));
-            Assert.Equal("True", o.RestorePath());
-            Assert.Equal(3, ((string[])Val(winreg + "AllowedExactPaths", "Machine")).Length);
-            Assert.Equal("True", o.SetChildPath());
-            Assert.Empty((string[])Val(winreg + "AllowedPaths", "Machine"));
-            Assert.Equal("True", o.RestoreChildPath());
-            Assert.Equal(11, ((string[])Val(winreg + "AllowedPaths", "Machine")).Length);
+            Assert.Equal("True", _svc.SetPath());
+            Assert.Empty((string[])Val(winreg + @"\AllowedExactPaths", "Machine"));
+            Assert.Equal("True", _svc.RestorePath());
+            Assert.Equal(3, ((string[])Val(winreg + @"\AllowedExactPaths", "Machine")).Length);
+            Assert.Equal("True", _svc.SetChildPath());
+            Assert.Empty((string[])Val(winreg + @"\AllowedPaths", "Machine"));
+            Assert.Equal("True", _svc.RestoreChildPath());
+            Assert.Equal(11, ((string[])Val(winreg + @"\AllowedPaths", "Machine")).Length);
         }
 
         [Fact]
@@ -248,12 +241,9 @@ namespace Knight.Tests
         {
             string text = string.Concat(Enumerable.Repeat("0123456789", 12));
             for (int n = 1; n <= text.Length; n++)
-            {
-                string plain = text.Substring(0, n);
-                Assert.Equal(plain, CustomAlgorithm.Decrypt(CustomAlgorithm.Encrypt(plain)));
-            }
-            Assert.Equal("密码 pwd", Common.Decrypt(Common.Encrypt("密码 pwd")));
-            Assert.Null(Common.Encrypt(""));
+                Assert.Equal(text.Substring(0, n), CustomAlgorithm.Decrypt(CustomAlgorithm.Encrypt(text.Substring(0, n))));
+            Assert.Equal("密码 pwd", Crypto.Decrypt(Crypto.Encrypt("密码 pwd")));
+            Assert.Null(Crypto.Encrypt(""));
         }
     }
 }
