@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Cysafen.Knight.Core.Monitor;
 using Cysafen.Knight.Core.WebComponent;
 using Cysafen.Knight.Entity;
 using Cysafen.Knight.InnerService;
@@ -41,7 +40,7 @@ namespace Knight.Tests
             Framework("v1.1.4322", "aspnet_isapi.dll");
             Framework("v2.0.50727", "aspnet_isapi.dll", "aspnet_regiis.exe");
             Framework("v3.5");
-            Assert.Equal(new[] { "v1.1.4322", "v2.0.50727" }, DotNetAssist.GetAspNetVersions());
+            Assert.Equal(new[] { "v1.1.4322", "v2.0.50727" }, new InService().DotNetVer());
 
             WebServerManager service = new WebServerManager();
             Assert.False(service.ASPNETVerSwitch("v9.9"));
@@ -71,18 +70,24 @@ namespace Knight.Tests
         [Fact]
         public void Iis6JobsStopAtTheMetabase()
         {
+            string state = TestEnv.UseWindowsCommands();
             IisTests.SetIisVersion(6, 0);
-            IISWebSiteManagement management = new IISWebSiteManagement();
-            Assert.True(management.ExistIIS());
+            InService svc = new InService();
+            Assert.True(svc.ExistIIS());
             // IIS://LOCALHOST/W3SVC cannot be opened under Mono: each job logs the error and gives its failure value.
-            Assert.Null(management.GetRootAccessRights());
-            Assert.NotEqual("IIS根节点访问权限已恢复默认", management.SetIISWebsiteRightsToDefault());
-            Assert.Equal(-1, management.GetConnectionTimeout());
-            Assert.False(new WebServerManager().ASPExist());
-            Assert.False(new Cysafen.Knight.Core.WebSvrController(WebSvrType.IIS).WebServer.PhpExist());
-            Assert.Null(new Cysafen.Knight.Core.WebSiteController(WebSvrType.IIS).WebSite.SiteInfo("shop"));
-            Assert.Empty(RefreshIis.Iismonitoring());
-            Assert.False(iis6Assist.EditExtends(true, "Gzip", "gzip.dll") || iis6Assist.IisGzip(true) || iis6Assist.AddFilter("shop", "f", "f.dll"));
+            Assert.Null(svc.GetLM_AccessSettings());
+            Assert.NotEqual("IIS根节点访问权限已恢复默认", svc.LMrights());
+            Assert.Equal(-1, svc.GetConnectionTimeout());
+            Assert.False(new WebServerManager().ASPExist() || svc.PhpExist(WebSvrType.IIS) || svc.SetIISrootTimeOut(60));
+            Assert.Null(svc.SiteInfo(WebSvrType.IIS, "shop"));
+            Assert.Empty(svc.Iismonitor(WebSvrType.IIS));
+            Assert.Throws<KeyNotFoundException>(() => svc.DotNetDefVer());
+            Assert.False(svc.IISGzipSupport() || svc.AddIISFilter("shop", "f", "f.dll") || svc.DeleteIISFilters("f"));
+            // SiteCrt3: site and log folders and the site's anonymous user are made before the metabase call.
+            string site = Path.Combine(windir, "shop");
+            svc.SiteCrt3(WebSvrType.IIS, new WebSiteInfo { Name = "shop", SiteDir = site, Port = 80 });
+            Assert.True(Directory.Exists(site));
+            Assert.Contains("Knight_shop_", File.ReadAllText(Path.Combine(state, "users.txt")));
         }
     }
 }

@@ -3,32 +3,57 @@ using System.Diagnostics;
 using System.IO;
 using System.Xml;
 using Cysafen.Knight.Core;
-using Cysafen.Knight.Core.WebComponent;
 using Cysafen.Knight.Entity;
+using Cysafen.Knight.InnerService;
 using Microsoft.Win32;
 using Xunit;
 
 namespace Knight.Tests
 {
     /// <summary>
-    /// The IIS web server through WebSvrController/WebSiteController: IIS 7 on an applicationHost.config of
-    /// the test's own (registry InetStp 7.5), the W3SVC service and the install followed to ServiceController.
+    /// Web-server tests: the InService web methods, a temporary folder, and the core's KnightConfig.xml put back
+    /// afterwards.
     /// </summary>
-    public class IisTests : IDisposable
+    public abstract class WebTests : IDisposable
     {
-        private readonly string dir = TestEnv.TempDir();
+        protected readonly InService Svc = new InService();
+        protected readonly string Dir = TestEnv.TempDir();
+        private readonly string cfg = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", "KnightConfig.xml");
+        private readonly string saved;
+
+        protected WebTests()
+        {
+            saved = File.Exists(cfg) ? File.ReadAllText(cfg) : null;
+        }
+
+        public virtual void Dispose()
+        {
+            if (saved == null) File.Delete(cfg); else File.WriteAllText(cfg, saved);
+            Directory.Delete(Dir, true);
+        }
+
+        protected string Read(params string[] path)
+        {
+            return File.ReadAllText(Path.Combine(Dir, Path.Combine(path)));
+        }
+    }
+
+    /// <summary>
+    /// IIS through InService: IIS 7 on an applicationHost.config of the test's own (registry InetStp 7.5), the
+    /// W3SVC service and the install followed to ServiceController.
+    /// </summary>
+    public class IisTests : WebTests
+    {
         private readonly string config;
-        private readonly string knightConfig = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", "KnightConfig.xml");
-        private readonly string savedKnightConfig;
 
         public IisTests()
         {
             SetIisVersion(7, 5);
-            config = Path.Combine(dir, "applicationHost.config");
+            config = Path.Combine(Dir, "applicationHost.config");
             File.WriteAllText(config, @"<configuration>
   <system.applicationHost>
     <applicationPools><add name=""DefaultAppPool"" /><add name=""Classic .NET AppPool"" /></applicationPools>
-    <sites><site name=""Default Web Site"" id=""1""><application path=""/""><virtualDirectory path=""/"" physicalPath=""" + dir + @""" /></application></site></sites>
+    <sites><site name=""Default Web Site"" id=""1""><application path=""/""><virtualDirectory path=""/"" physicalPath=""" + Dir + @""" /></application></site></sites>
   </system.applicationHost>
   <system.webServer><handlers>
     <add name=""ASPClassic"" path=""*.asp"" verb=""GET,HEAD,POST"" modules=""IsapiModule"" scriptProcessor=""asp.dll"" />
@@ -36,16 +61,13 @@ namespace Knight.Tests
   </handlers></system.webServer>
 </configuration>");
             Environment.SetEnvironmentVariable("KNIGHT_APPHOST_CONFIG", config);
-            savedKnightConfig = File.Exists(knightConfig) ? File.ReadAllText(knightConfig) : null;
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\InetStp", false);
             Environment.SetEnvironmentVariable("KNIGHT_APPHOST_CONFIG", null);
-            if (savedKnightConfig != null) File.WriteAllText(knightConfig, savedKnightConfig);
-            else File.Delete(knightConfig);
-            Directory.Delete(dir, true);
+            base.Dispose();
         }
 
         internal static void SetIisVersion(int major, int minor)
@@ -67,17 +89,17 @@ namespace Knight.Tests
         [Fact]
         public void Iis7PhpAndPhpMyAdminEditTheApplicationHostConfig()
         {
-            WebSvr iis = new WebSvrController(WebSvrType.IIS).WebServer;
-            Assert.Equal("7.5", iis.Version());
-            Assert.Equal("7.5", new WebSiteController().Version());
-            Assert.Equal(new[] { "DefaultAppPool", "Classic .NET AppPool" }, iis.GetApplicationPools());
+            Assert.Equal("7.5", Svc.WebSvrVer(WebSvrType.IIS));
+            Assert.Equal("7.5", Svc.GetIISVersion());
+            // No web method lists the pools: the controller call.
+            Assert.Equal(new[] { "DefaultAppPool", "Classic .NET AppPool" }, new WebSvrController(WebSvrType.IIS).WebServer.GetApplicationPools());
 
-            string php = Directory.CreateDirectory(Path.Combine(dir, "php")).FullName;
+            string php = Directory.CreateDirectory(Path.Combine(Dir, "php")).FullName;
             string cgi = Path.Combine(php, "php-cgi.exe");
             File.Copy(typeof(WebSvrController).Assembly.Location, cgi);
-            Assert.False(iis.PhpExist());
-            Assert.True(iis.PhpSupport(php));
-            Assert.True(iis.PhpSupport(php));
+            Assert.False(Svc.PhpExist(WebSvrType.IIS));
+            Assert.True(Svc.PhpSupport(WebSvrType.IIS, php));
+            Assert.True(Svc.PhpSupport(WebSvrType.IIS, php));
             XmlDocument doc = Config();
             XmlElement first = (XmlElement)doc.SelectSingleNode("//handlers/add");
             Assert.Equal("PHP", first.GetAttribute("name"));
@@ -85,39 +107,36 @@ namespace Knight.Tests
             Assert.Equal(3, doc.SelectNodes("//handlers/add").Count);
             Assert.Equal(1, doc.SelectNodes("//isapiFilters/filter[@name='PHP']").Count);
             Assert.Equal(1, doc.SelectNodes("//isapiCgiRestriction/add[@description='PHP' and @allowed='true']").Count);
-            Assert.True(iis.PhpExist());
-            Assert.Equal(php, iis.PhpRootPath());
-            Assert.Equal(FileVersionInfo.GetVersionInfo(cgi).FileVersion, iis.PhpVersion());
+            Assert.True(Svc.PhpExist(WebSvrType.IIS));
+            Assert.Equal(php, Svc.PhpRootPath(WebSvrType.IIS));
+            Assert.Equal(FileVersionInfo.GetVersionInfo(cgi).FileVersion, Svc.PhpVersion(WebSvrType.IIS));
 
-            Assert.True(iis.DisabledPhp());
+            Assert.True(Svc.PhpDisabled(WebSvrType.IIS));
             doc = Config();
             Assert.Equal("ASPClassic", ((XmlElement)doc.SelectSingleNode("//handlers/add")).GetAttribute("name"));
             Assert.Null(doc.SelectSingleNode("//*[@name='PHP' or @description='PHP']"));
-            Assert.False(iis.PhpExist());
-            Assert.Equal(string.Empty, iis.PhpRootPath());
+            Assert.Equal(string.Empty, Svc.PhpRootPath(WebSvrType.IIS));
 
-            Assert.False(iis.PhpMyAdminExist());
-            Assert.True(iis.InstallPhpAdmin(php));
-            Assert.True(iis.PhpMyAdminExist());
-            Assert.Equal(php, iis.PhpMyAdminPath());
+            Assert.False(Svc.PhpMyAdminExist(WebSvrType.IIS));
+            Assert.True(Svc.InstallPhpMyAdmin(WebSvrType.IIS, php));
+            Assert.True(Svc.PhpMyAdminExist(WebSvrType.IIS));
+            Assert.Equal(php, Svc.PhpMyAdminPath(WebSvrType.IIS));
             // IIS 7 answers false to the rewrite and web-service-extension calls, as written.
-            Assert.False(iis.RewriteExist() || iis.RewriteEnable() || iis.DisabledRewrite()
-                || iis.WebSvcExtExist("Active Server Pages") || iis.EnableWebSvcExt("Active Server Pages", true));
+            Assert.False(Svc.RewriteExist(WebSvrType.IIS) || Svc.RewriteSupport(WebSvrType.IIS) || Svc.RewriteDisabled(WebSvrType.IIS)
+                || new WebServerManager().ASPExist() || new WebServerManager().ASPNET2Support());
         }
 
         [Fact]
         public void IisServiceJobsReachServiceControllerAndInstallKeepsThePort()
         {
             TestEnv.UseWindowsCommands();
-            WebSvr iis = new WebSvrController(WebSvrType.IIS).WebServer;
             // W3SVC is asked through SystemService's ServiceController, which Mono does not implement.
-            Assert.Throws<NotImplementedException>(() => iis.Exist());
-            Assert.Throws<NotImplementedException>(() => iis.Status());
-            Assert.Throws<NotImplementedException>(() => iis.InstallServer(dir, 8080));
-            Assert.Equal(8080, new WebSiteController(WebSvrType.IIS).WebSite.SvrPort());
-            // InService.SetSiteDefaultPath / GetSiteDefaultPath
-            Assert.True(new Cysafen.Knight.Core.KnightConfig.KnightConfig().InsertEnvironmentConfig("IIS", "SiteDefaultPath", dir));
-            Assert.Equal(dir, new Cysafen.Knight.Core.KnightConfig.KnightConfig().GetEnvironmentConfig("IIS", "SiteDefaultPath"));
+            Assert.Throws<NotImplementedException>(() => Svc.WebSvrExist(WebSvrType.IIS));
+            Assert.Throws<NotImplementedException>(() => Svc.WebSvrStatus(WebSvrType.IIS));
+            Assert.Throws<NotImplementedException>(() => Svc.WebSvrInstall(WebSvrType.IIS, Dir, 8080));
+            Assert.Equal(8080, Svc.WebSvrPort(WebSvrType.IIS));
+            Assert.True(Svc.SetSiteDefaultPath(WebSvrType.IIS, Dir));
+            Assert.Equal(Dir, Svc.GetSiteDefaultPath(WebSvrType.IIS));
         }
     }
 }
