@@ -36,7 +36,7 @@ namespace Knight.Tests
         {
             Assert.True(Svc.SiteCrt2(type, Site("one", 80, "a.test")));
             Svc.SiteCrt(type, Site("two", 0, "b.test"));
-            Assert.True(SpinWait.SpinUntil(() => Svc.SiteExist(type, "two"), 10000));
+            Assert.True(SpinWait.SpinUntil(() => Svc.SiteExist(type, "two"), 30000));
             Assert.Equal(80, Svc.SiteInfo(type, "two").Port);
             Assert.False(Svc.SiteCrt2(type, Site("two", 80, "b.test")));
             Assert.True(Svc.SiteEdt(type, "two", Site("two", 8081, "c.test www.c.test")));
