@@ -1704,7 +1704,7 @@ namespace Cysafen.Knight.InnerService
         public bool MySQLConfigureExist()
         {
             log4.Info("检测MySql的配置是否存在");
-            return String.IsNullOrEmpty(new Core.KnightConfig.KnightConfig().GetDBStr());
+            return !String.IsNullOrEmpty(new Core.KnightConfig.KnightConfig().GetDBStr());
         }
         /// <summary>
         /// 获取所有数据库列表

@@ -50,9 +50,9 @@ namespace Knight.Tests
             Assert.True(_in.MySqlLogin());
             Assert.True(_in.MySQLState());
             Assert.StartsWith("10.", _in.MySqlVer());
-            // MySqlConfig 保存配置（MySQLConfigureExist 在没有配置时为 true）；密码错时登录失败
+            // MySqlConfig 保存配置；密码错时登录失败
             Assert.True(_in.MySqlConfig(Account.Server, Account.User, "wrong", Account.Port, "local"));
-            Assert.False(_in.MySQLConfigureExist());
+            Assert.True(_in.MySQLConfigureExist());
             Assert.False(_in.MySqlLogin());
             Assert.True(_in.ReSetMySQLPwd(Account.Password));
             Assert.True(_in.MySqlLogin());
