@@ -137,5 +137,15 @@ namespace Knight.Tests
             Assert.False(_service.PauseSoftDownload("9"));
             Assert.Equal("安装文件不存在", _service.SoftInstallStart("9"));
         }
+
+        [Fact]
+        public void FirstStartLoadsTheSettingsAndSetsTheDefaultFolder()
+        {
+            File.WriteAllText(Path.Combine(_config, "DownloadSettings.xml"), "<Setting><set savepath=\"\" installmode=\"\" delsoftwaremode=\"\"/></Setting>");
+            HashCache.Add("xmlDoc", null);
+            new InService().Start2();
+            Assert.IsType<System.Xml.XmlDocument>(HashCache.Get("xmlDoc"));
+            Assert.Equal(AppDomain.CurrentDomain.BaseDirectory + "SoftDownloads", Cysafen.Knight.Core.ResourcesCenter.ExtendMethod.DownloadConfigSet.GetDefaultPath());
+        }
     }
 }
