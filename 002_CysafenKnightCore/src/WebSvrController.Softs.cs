@@ -189,7 +189,8 @@ namespace Cysafen.Knight.Core
                             ok = global::Cysafen.Knight.Core.System.SystemService.DeleteService(MySqlService);
                             break;
                         case "phpMyAdmin":
-                            ok = new WebSiteController(type).WebSite.WebSiteDel(ConfSiteManager.PhpAdminSite);
+                            ok = type == WebSvrType.IIS && IISController.MajorVersion() >= 7 ? new IIS7Controller().UnInstallPhpAdmin()
+                                : new WebSiteController(type).WebSite.WebSiteDel(ConfSiteManager.PhpAdminSite);
                             break;
                         case "Zend":
                             ok = type == WebSvrType.IIS && IISController.MajorVersion() < 7 ? WebServer.DisabledPhp() : ZendOptimizer(WebServer.PhpRootPath(), null);

@@ -71,6 +71,11 @@ namespace Microsoft.Web.Administration
             application.AppendChild(dir);
             return new ConfigurationElement(dir);
         }
+
+        public void Remove(ConfigurationElement element)
+        {
+            application.RemoveChild(element.Xml);
+        }
     }
 
     public class ApplicationPoolCollection : List<ApplicationPool>

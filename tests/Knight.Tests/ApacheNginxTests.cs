@@ -47,6 +47,7 @@ namespace Knight.Tests
             WebSiteInfo two = Svc.SiteInfo(type, "two");
             Assert.Equal(8081, two.Port);
             Assert.Equal("c.test www.c.test", two.Domain);
+            Assert.Equal(string.Empty, two.NetVer);
             Assert.Equal(Path.Combine(Dir, "log", "two"), Svc.GetSiteLogPath("two", type));
             Assert.True(two.SiteStatus);
             Assert.False(Svc.SiteInfo(type, "one").SiteStatus);

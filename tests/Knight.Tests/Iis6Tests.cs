@@ -78,6 +78,7 @@ namespace Knight.Tests
             Assert.Null(svc.GetLM_AccessSettings());
             Assert.NotEqual("IIS根节点访问权限已恢复默认", svc.LMrights());
             Assert.Equal(-1, svc.GetConnectionTimeout());
+            Assert.Equal("防止Access数据库被下载失败", svc.AccessDown());
             Assert.False(new WebServerManager().ASPExist() || svc.PhpExist(WebSvrType.IIS) || svc.SetIISrootTimeOut(60));
             Assert.Null(svc.SiteInfo(WebSvrType.IIS, "shop"));
             Assert.Empty(svc.Iismonitor(WebSvrType.IIS));

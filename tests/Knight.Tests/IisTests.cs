@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using System.Xml;
 using Cysafen.Knight.Core;
 using Cysafen.Knight.Entity;
@@ -124,6 +126,19 @@ namespace Knight.Tests
             // IIS 7 answers false to the rewrite and web-service-extension calls, as written.
             Assert.False(Svc.RewriteExist(WebSvrType.IIS) || Svc.RewriteSupport(WebSvrType.IIS) || Svc.RewriteDisabled(WebSvrType.IIS)
                 || new WebServerManager().ASPExist() || new WebServerManager().ASPNET2Support());
+        }
+
+        [Fact]
+        public void Iis7PhpMyAdminSoftUnInstallRemovesTheVirtualDirectory()
+        {
+            string zip = Path.Combine(Dir, "a.zip");
+            using (ZipArchive archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+                archive.CreateEntry("phpMyAdmin-3.3.10/index.php");
+            Svc.SoftsInstall(WebSvrType.IIS, new ArrayList { "phpMyAdmin" }, Dir, 80, new[] { zip });
+            Assert.True(Svc.PhpMyAdminExist(WebSvrType.IIS));
+            Svc.SoftsUnInstall(WebSvrType.IIS, new ArrayList { "phpMyAdmin" }, false);
+            Assert.False(Svc.PhpMyAdminExist(WebSvrType.IIS));
+            Assert.Null(Config().SelectSingleNode("//virtualDirectory[@path='/phpadmin']"));
         }
 
         [Fact]

@@ -62,17 +62,15 @@ namespace Knight.Tests
         public void RegistryHardening()
         {
             string netbt = @"SYSTEM\CurrentControlSet\Services\NetBT\Parameters", lanman = @"SYSTEM\CurrentControlSet\Services\lanmanserver\parameters";
-            string[] keys = { netbt + @"\Interfaces\Tcpip_{KNIGHT-TEST}", lanman, @"SOFTWARE\Microsoft\Ole", @"SYSTEM\CurrentControlSet\Services\W3SVC\Parameters\Script Map" };
+            string[] keys = { netbt + @"\Interfaces\Tcpip_{KNIGHT-TEST}", lanman, @"SOFTWARE\Microsoft\Ole" };
             foreach (string key in keys) Key(Reg.LocalMachine, key);
             Assert.Equal("已关闭445端口，重启后生效", _in.Close445());
             Assert.Equal("已关闭139端口", _in.Close139());
-            Assert.Equal("已防止Access数据库被下载", _in.AccessDown());
             Assert.Equal("已禁用DCOM，重启后生效", _in.DisableDcom());
             Assert.Equal("已禁用默认共享，重启后生效", _in.ProShare());
             Assert.Equal(0, Val(netbt, "SMBDeviceEnabled"));
             Assert.Equal(2, Val(keys[0], "NetbiosOptions"));
             Assert.Equal("N", Val(keys[2], "EnableDCOM"));
-            Assert.EndsWith(@"\system32\inetsrv\asp.dll", (string)Val(keys[3], ".mdb"));
             Assert.Equal(0, Val(lanman, "AutoShareWks"));
             Assert.Equal(0, Val(lanman, "AutoShareServer"));
         }

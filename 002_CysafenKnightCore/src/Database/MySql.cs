@@ -139,8 +139,7 @@ namespace Cysafen.Knight.Core.Database
 
         public override bool DataBaseUserCrt(string user, string pwd, string dbName)
         {
-            return ExecConcat("'CREATE USER IF NOT EXISTS ', QUOTE(@p0), '@''%'' IDENTIFIED BY ', QUOTE(@p1)", user, pwd) > -1
-                && ExecConcat("'GRANT ALL PRIVILEGES ON ', @p1, '.* TO ', QUOTE(@p0), '@''%'''", user, Q(dbName)) > -1;
+            return ExecConcat("'GRANT ALL PRIVILEGES ON ', @p1, '.* TO ', QUOTE(@p0), '@''%'' IDENTIFIED BY ', QUOTE(@p2)", user, Q(dbName), pwd) > -1;
         }
 
         public override bool DatabaseStatus(bool isRun)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Cysafen.Knight.Core.WebComponent;
 using Cysafen.Knight.Entity;
 using Microsoft.Win32;
 
@@ -123,13 +124,12 @@ namespace Cysafen.Knight.Core.Security
         }
 
         /// <summary>
-        /// 防止 Access 数据库被下载：IIS 把 .mdb 交给 asp.dll 处理，不再作为文件发送
+        /// 防止 Access 数据库被下载：IIS 把 .mdb 交给 asp.dll 处理，不再作为文件发送（元数据库 W3SVC 的脚本映射）
         /// </summary>
         public string AccessDown()
         {
-            return SetValue(@"SYSTEM\CurrentControlSet\Services\W3SVC\Parameters\Script Map", ".mdb",
-                Environment.ExpandEnvironmentVariables(@"%SystemRoot%\system32\inetsrv\asp.dll"), RegistryValueKind.String,
-                "已防止Access数据库被下载");
+            return iis6Assist.EditScriptMap(true, Environment.ExpandEnvironmentVariables(@"%SystemRoot%\system32\inetsrv\asp.dll"), ".mdb")
+                ? "已防止Access数据库被下载" : "防止Access数据库被下载失败";
         }
 
         /// <summary>

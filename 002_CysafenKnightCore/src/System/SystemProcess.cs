@@ -123,7 +123,7 @@ namespace Cysafen.Knight.Core.System
           }
       }
       /// <summary>
-      /// 结束进程(通过进程名)
+      /// 结束进程(通过进程名)，并等它们退出
       /// </summary>
       /// <param name="processName"></param>
       public static bool Kill(string processName)
@@ -136,6 +136,7 @@ namespace Cysafen.Knight.Core.System
               foreach (Process proc in procs)
               {
                   proc.Kill();
+                  proc.WaitForExit();
               }
               return  true;
           }

@@ -250,6 +250,7 @@ namespace Cysafen.Knight.Core.WebComponent
                 WebSiteInfo site = new WebSiteInfo();
                 site.Name = Name;
                 site.SiteStatus = run;
+                site.NetVer = string.Empty;
                 Parse(site, block);
                 return site;
             }

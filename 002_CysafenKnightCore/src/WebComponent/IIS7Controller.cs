@@ -378,6 +378,24 @@ namespace Cysafen.Knight.Core.WebComponent
 
         }
 
+        /// <summary>
+        /// 卸载PhpMyAdmin：去掉站点1下的虚拟目录 /phpadmin
+        /// </summary>
+        public bool UnInstallPhpAdmin()
+        {
+            ServerManager manager = new ServerManager();
+            foreach (Site site in manager.Sites)
+            {
+                if (site.Id == 1 && site.Applications[0].VirtualDirectories["/phpadmin"] != null)
+                {
+                    site.Applications[0].VirtualDirectories.Remove(site.Applications[0].VirtualDirectories["/phpadmin"]);
+                    manager.CommitChanges();
+                    return true;
+                }
+            }
+            return false;
+        }
+
         //安全设置-Web服务扩展
 
         /// <summary>
