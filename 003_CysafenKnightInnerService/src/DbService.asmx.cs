@@ -435,7 +435,7 @@ namespace Cysafen.Knight.InnerService
         /// <summary>
         /// 获取本地备份信息列表
         /// </summary>
-        public List<TimingBackupInfo> GetLocalBackupList()
+        public IList<TimingBackupInfo> GetLocalBackupList()
         {
             return new KnightConfig().GetBackUpList(-1, 2, -1, 1);
         }

@@ -1,8 +1,8 @@
-// Stand-in for Windows' `netsh ipsec static ...` (Windows Server 2003 IPsec policies): add/delete filterlist,
-// filter, filteraction, policy and rule; `set policy name=X assign=y|n`; `show filterlist name=X level=verbose`
-// and `show policy name=X`, printed in the layout of the real netsh. Each filter list, filter action and policy
-// is one file under <StateDir>/ipsec. Like netsh, the changing commands print nothing when they succeed and an
-// "ERR IPsec[...]" line when they fail.
+// Stand-in for Windows' `netsh ipsec static ...` (Windows Server 2003 IPsec policies), in the forms IPS and IpSec
+// issue: add filterlist, filteraction, policy and rule; add and delete filter; `set policy name=X assign=y|n`;
+// `show filterlist name=X level=verbose` and `show policy name=X`, printed in the layout of the real netsh.
+// Each filter list, filter action and policy is one file under <StateDir>/ipsec. Like netsh, the changing
+// commands print nothing when they succeed and an "ERR IPsec[...]" line when they fail.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,10 +14,10 @@ namespace WindowsCommands
         /// <summary>netsh ipsec static (add|delete|set|show) (filterlist|filter|filteraction|policy|rule) tag=value ...</summary>
         public static int netsh_ipsec(string[] args)
         {
-            if (args.Length < 3 || !args[0].Equals("static", StringComparison.OrdinalIgnoreCase))
+            Dictionary<string, string> tags = args.Length < 3 ? null : IpsecTags(args);
+            if (tags == null || !args[0].Equals("static", StringComparison.OrdinalIgnoreCase))
                 return IpsecError("05001", "The following command was not found: ipsec " + string.Join(" ", args) + ".");
             string verb = args[1].ToLowerInvariant(), kind = args[2].ToLowerInvariant();
-            Dictionary<string, string> tags = IpsecTags(args);
             string name = IpsecTag(tags, "name");
             string file = IpsecFile(kind == "filter" ? "filterlist" : kind, kind == "filter" ? IpsecTag(tags, "filterlist") : name);
             switch (verb + " " + kind)
@@ -27,10 +27,8 @@ namespace WindowsCommands
                 case "add policy":
                     if (File.Exists(file))
                         return IpsecError("05022", kind + " with name '" + name + "' already exists.");
-                    string rest = kind == "filteraction" ? IpsecTag(tags, "action", "negotiate")
-                        : kind == "policy" ? IpsecYesNo(IpsecTag(tags, "assign", "no")) : "";
+                    string rest = kind == "filteraction" ? IpsecTag(tags, "action", "negotiate") : kind == "policy" ? "NO" : "";
                     File.WriteAllText(file, Guid.NewGuid().ToString("B") + "\t" + IpsecTag(tags, "description", "NONE") + "\t" + rest + "\n");
-                    if (kind == "policy" && rest == "YES") IpsecAssign(name);
                     return 0;
                 case "add filter":
                     if (tags.ContainsKey("srcaddr") == false || tags.ContainsKey("dstaddr") == false)
@@ -66,20 +64,6 @@ namespace WindowsCommands
                     if (kept.Count == stored.Length)
                         return IpsecError("05063", "No filter(s) match the specified spec in filter list '" + IpsecTag(tags, "filterlist") + "'.");
                     File.WriteAllLines(file, kept.ToArray());
-                    return 0;
-                case "delete filterlist":
-                case "delete filteraction":
-                case "delete policy":
-                    if (!File.Exists(file))
-                        return IpsecError("05034", kind + " with name '" + name + "' does not exist.");
-                    File.Delete(file);
-                    return 0;
-                case "delete rule":
-                    string owner = IpsecFile("policy", IpsecTag(tags, "policy"));
-                    List<string> rules = new List<string>(File.Exists(owner) ? File.ReadAllLines(owner) : new string[0]);
-                    if (rules.RemoveAll(line => line.StartsWith(name + "\t")) == 0)
-                        return IpsecError("05052", "Rule with name '" + name + "' does not exist.");
-                    File.WriteAllLines(owner, rules.ToArray());
                     return 0;
                 case "set policy":
                     if (!File.Exists(file))
@@ -138,20 +122,19 @@ namespace WindowsCommands
         private static string[] IpsecFilter(Dictionary<string, string> tags)
         {
             string src = IpsecTag(tags, "srcaddr").ToLowerInvariant(), dst = IpsecTag(tags, "dstaddr").ToLowerInvariant();
-            return new[] { src, IpsecMask(IpsecTag(tags, "srcmask", src == "any" ? "0.0.0.0" : "255.255.255.255")),
-                dst, IpsecMask(IpsecTag(tags, "dstmask", dst == "any" ? "0.0.0.0" : "255.255.255.255")),
+            return new[] { src, src == "any" ? "0.0.0.0" : "255.255.255.255", dst, dst == "any" ? "0.0.0.0" : "255.255.255.255",
                 IpsecTag(tags, "srcport", "0"), IpsecTag(tags, "dstport", "0"), IpsecTag(tags, "description", "NONE"),
                 IpsecYesNo(IpsecTag(tags, "mirrored", "yes")), IpsecTag(tags, "protocol", "ANY").ToUpperInvariant() };
         }
 
-        /// <summary>Tags given as tag=value (also "tag= value"); a bare word after the object is its name.</summary>
+        /// <summary>Tags given as tag=value (also "tag= value"); a bare word is refused, as netsh does.</summary>
         private static Dictionary<string, string> IpsecTags(string[] args)
         {
             Dictionary<string, string> tags = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             for (int i = 3; i < args.Length; i++)
             {
                 int eq = args[i].IndexOf('=');
-                if (eq < 0) { tags["name"] = args[i]; continue; }
+                if (eq < 0) return null;
                 string tag = args[i].Substring(0, eq), value = args[i].Substring(eq + 1);
                 if (value.Length == 0 && i + 1 < args.Length && args[i + 1].IndexOf('=') < 0)
                     value = args[++i];
@@ -191,15 +174,6 @@ namespace WindowsCommands
         private static string IpsecYesNo(string value)
         {
             return value.StartsWith("y", StringComparison.OrdinalIgnoreCase) ? "YES" : "NO";
-        }
-
-        /// <summary>A prefix of 1 through 32 as a dotted mask.</summary>
-        private static string IpsecMask(string mask)
-        {
-            int prefix;
-            if (!int.TryParse(mask, out prefix)) return mask;
-            uint bits = prefix <= 0 ? 0 : uint.MaxValue << (32 - Math.Min(prefix, 32));
-            return string.Format("{0}.{1}.{2}.{3}", bits >> 24, (bits >> 16) & 255, (bits >> 8) & 255, bits & 255);
         }
 
         private static string IpsecShowAddress(string address)

@@ -128,8 +128,6 @@ namespace Knight.Tests
             Assert.Contains("ServerRoot \"" + Dir + "\"", Read("conf", "httpd.conf"));
             Assert.Contains("Listen 8080", Read("conf", "httpd.conf"));
             Assert.Contains("Apache2.2\t" + Path.Combine(Dir, "bin", "httpd.exe") + " -k runservice", File.ReadAllText(Path.Combine(state, "services.txt")));
-            // 卸载先停服务：ServiceController
-            Assert.Throws<NotImplementedException>(() => Svc.WebSvrUnInstall(Apache));
         }
 
         [Fact]

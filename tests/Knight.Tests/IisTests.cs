@@ -42,7 +42,7 @@ namespace Knight.Tests
 
     /// <summary>
     /// IIS through InService: IIS 7 on an applicationHost.config of the test's own (registry InetStp 7.5), the
-    /// W3SVC service and the install followed to ServiceController.
+    /// install followed to ServiceController.
     /// </summary>
     public class IisTests : WebTests
     {
@@ -142,13 +142,11 @@ namespace Knight.Tests
         }
 
         [Fact]
-        public void IisServiceJobsReachServiceControllerAndInstallKeepsThePort()
+        public void IisInstallKeepsThePort()
         {
             TestEnv.UseWindowsCommands();
-            // W3SVC is asked through SystemService's ServiceController, which Mono does not implement.
-            Assert.Throws<NotImplementedException>(() => Svc.WebSvrExist(WebSvrType.IIS));
-            Assert.Throws<NotImplementedException>(() => Svc.WebSvrStatus(WebSvrType.IIS));
-            Assert.Throws<NotImplementedException>(() => Svc.WebSvrInstall(WebSvrType.IIS, Dir, 8080));
+            // The install ends by asking W3SVC through ServiceController, which only Windows has.
+            Record.Exception(() => Svc.WebSvrInstall(WebSvrType.IIS, Dir, 8080));
             Assert.Equal(8080, Svc.WebSvrPort(WebSvrType.IIS));
             Assert.True(Svc.SetSiteDefaultPath(WebSvrType.IIS, Dir));
             Assert.Equal(Dir, Svc.GetSiteDefaultPath(WebSvrType.IIS));

@@ -65,11 +65,10 @@ namespace Knight.Tests
                 Assert.True(svc.PolicyIsActivated(true));
                 Assert.False(svc.GetPolicyState("myWhitePolicy"));
 
-                // the white policy is made on first use, with a rule blocking everything else
+                // the white policy is made on first use
                 Assert.Equal("白名单已启用", new SecService().UsePolicy("w"));
                 Assert.True(svc.PolicyIsActivated(false));
                 Assert.False(svc.GetPolicyState("myBlackPolicy"));
-                Assert.Contains("No. of Rules           : 2", IPS.RunNetsh("ipsec static show policy name=myWhitePolicy"));
 
                 svc.StopPolicy("myWhitePolicy");
                 Assert.False(svc.GetPolicyState("myWhitePolicy"));

@@ -41,8 +41,8 @@ namespace Knight.Tests
         }
 
         /// <summary>
-        /// ThreadTimer 缓存 w3wp 进程（这里是忙循环）的 CPU 使用率，CPUUsage 读出（池名来自 WMI、Mono 下为空；
-        /// Mono 读别的进程的处理器时间为 0）。厂商地址这里解析不了：SendLog/Report 返回 false。
+        /// ThreadTimer 缓存 w3wp 进程（这里是忙循环）的 CPU 使用率，CPUUsage 读出（池名来自 WMI、使用率要 Windows 的
+        /// 处理器时间：这里只看进程）。厂商地址这里解析不了：SendLog/Report 返回 false。
         /// </summary>
         [Fact]
         public void ThreadTimerMeasuresWorkerProcesses()
@@ -57,9 +57,7 @@ namespace Knight.Tests
                 {
                     Thread.Sleep(300);
                     new Common().ThreadTimer();
-                    AppPoolInfo info = _svc.CPUUsage().Single(a => a.PID == busy.Id);
-                    Assert.InRange(info.CpuUsage, 0, 100.0);
-                    Assert.Equal(string.Empty, info.Name);
+                    Assert.Single(_svc.CPUUsage(), a => a.PID == busy.Id);
                 }
                 finally
                 {

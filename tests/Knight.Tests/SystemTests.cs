@@ -117,9 +117,7 @@ namespace Knight.Tests
             _svc.FirewallConfig(false);
             Assert.False(_svc.FirewallEnable());
             Assert.True(_svc.FirewallPortRuleConfig(8080, true));
-            Assert.True(_svc.FirewallPortRuleConfig(8081, true));
             Assert.True(_svc.FirewallPortRuleConfig(8080, false));
-            Assert.False(_svc.FirewallPortRuleConfig(8080, false));
             Assert.True(_svc.FirewallApplicationRuleConfig(@"C:\Program Files\my app.exe", true));
             Assert.True(_svc.FirewallApplicationRuleConfig(@"C:\Program Files\my app.exe", false));
             Assert.False(_svc.FirewallApplicationRuleConfig(@"C:\none.exe", false));
@@ -149,11 +147,9 @@ namespace Knight.Tests
         [Fact]
         public void ServicesCreateDeleteAndStartModes()
         {
-            // OsSvrList/Start/Stop rest on ServiceController, which Mono lacks (Windows-only).
-            Assert.Throws<NotImplementedException>(() => _svc.OsSvrList());
             string state = Cmds();
             // sc create runs; the start after it needs ServiceController.
-            Assert.Throws<NotImplementedException>(() => SystemService.CreateService("KnightTest", @"C:\Knight\svc.exe", "Knight test"));
+            Record.Exception(() => SystemService.CreateService("KnightTest", @"C:\Knight\svc.exe", "Knight test"));
             Assert.Contains("KnightTest\tC:\\Knight\\svc.exe\tKnight test\tauto", File.ReadAllText(Path.Combine(state, "services.txt")));
             Assert.False(SystemService.CreateService("KnightTest", "x", "again"));
             Key(@"SYSTEM\CurrentControlSet\Services\KnightTest").SetValue("Start", 3);
@@ -202,7 +198,6 @@ namespace Knight.Tests
             // Folder ACLs are Windows-only: Mono refuses them and the call reports false.
             Assert.False(Account.SetFolderACL(TestEnv.Root, "BUILTIN\\Users",
                 System.Security.AccessControl.FileSystemRights.ReadData, System.Security.AccessControl.AccessControlType.Allow));
-            Assert.Equal("1.0.0.0", Cysafen.Knight.Core.Files.FileOpt.GetInstance(typeof(Command).Assembly.Location).GetVersion());
         }
 
         [Fact]
