@@ -386,9 +386,14 @@ namespace Cysafen.Knight.Core.WebComponent
             ServerManager manager = new ServerManager();
             foreach (Site site in manager.Sites)
             {
-                if (site.Id == 1 && site.Applications[0].VirtualDirectories["/phpadmin"] != null)
+                if (site.Id != 1)
                 {
-                    site.Applications[0].VirtualDirectories.Remove(site.Applications[0].VirtualDirectories["/phpadmin"]);
+                    continue;
+                }
+                VirtualDirectoryCollection dirs = site.Applications[0].VirtualDirectories;
+                if (dirs["/phpadmin"] != null)
+                {
+                    dirs.Remove(dirs["/phpadmin"]);
                     manager.CommitChanges();
                     return true;
                 }
