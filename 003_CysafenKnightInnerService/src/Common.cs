@@ -98,33 +98,34 @@ namespace Cysafen.Knight.InnerService
                     sr.Close();
                     fs.Close();
 
-                    File.WriteAllText(_Path + "log-file.txt", "", Encoding.Default); ;
-
 
                     text = text.Replace("\r\n", "<br />");
-                    File.WriteAllText("log-file.txt", "", Encoding.Default);
                 }
 
                 text += "<br />操作系统:" + getOSVersion();
 
-                string post_data = string.Format("act=LogStatistics&mac={0}&text={1}", getMacAddr(), text);
+                string post_data = string.Format("act=LogStatistics&mac={0}&text={1}", getMacAddr(), System.Web.HttpUtility.UrlEncode(text));
                 byte[] bys = Encoding.UTF8.GetBytes(post_data);
                 //设置内容长度
                 request.ContentLength = bys.Length;
                 request.ContentType = "application/x-www-form-urlencoded";
                 //提交
-                Stream writer = request.GetRequestStream();
+                using (Stream writer = request.GetRequestStream())
+                {
                 writer.Write(bys, 0, bys.Length);
-                writer.Close();
+                }
                 //返回响应
-                WebResponse response = request.GetResponse();
+                using (WebResponse response = request.GetResponse())
                 //获取终于返回的结果
-                Stream stream = response.GetResponseStream();
-                StreamReader srd = new StreamReader(stream, Encoding.Default);
+                using (StreamReader srd = new StreamReader(response.GetResponseStream(), Encoding.Default))
+                {
                 srd.ReadToEnd();
-                srd.Close();
-                stream.Close();
-                response.Close();
+                }
+                //发送成功后才清空日志
+                if (File.Exists(_Path + "log-file.txt"))
+                {
+                    File.WriteAllText(_Path + "log-file.txt", "", Encoding.Default);
+                }
                 return true;
             }
             catch
@@ -149,18 +150,17 @@ namespace Cysafen.Knight.InnerService
                 request.ContentLength = bys.Length;
                 request.ContentType = "application/x-www-form-urlencoded";
                 //提交
-                Stream writer = request.GetRequestStream();
+                using (Stream writer = request.GetRequestStream())
+                {
                 writer.Write(bys, 0, bys.Length);
-                writer.Close();
+                }
                 //返回响应
-                WebResponse response = request.GetResponse();
+                using (WebResponse response = request.GetResponse())
                 //获取终于返回的结果
-                Stream stream = response.GetResponseStream();
-                StreamReader srd = new StreamReader(stream, System.Text.Encoding.Default);
+                using (StreamReader srd = new StreamReader(response.GetResponseStream(), System.Text.Encoding.Default))
+                {
                 srd.ReadToEnd();
-                srd.Close();
-                stream.Close();
-                response.Close();
+                }
                 ret = true;
             }
             catch
@@ -204,10 +204,18 @@ namespace Cysafen.Knight.InnerService
                 {
                     str = "Windows Server 2008 R2 or Windows 7";
                 }
+                if (osVersion.Minor == 2)
+                {
+                    str = "Windows 8 or Windows Server 2012";
+                }
+                if (osVersion.Minor == 3)
+                {
+                    str = "Windows 8.1 or Windows Server 2012 R2";
+                }
             }
             else
             {
-                str = "Windows " + osVersion.Major + osVersion.Minor;
+                str = "Windows " + osVersion.Major + "." + osVersion.Minor;
             }
 
             return str;
@@ -219,6 +227,10 @@ namespace Cysafen.Knight.InnerService
             NetworkInterface[] interfaces = NetworkInterface.GetAllNetworkInterfaces();
             foreach (NetworkInterface ni in interfaces)
             {
+                if (ni.NetworkInterfaceType == NetworkInterfaceType.Loopback || ni.NetworkInterfaceType == NetworkInterfaceType.Tunnel || ni.GetPhysicalAddress().GetAddressBytes().Length == 0)
+                {
+                    continue;
+                }
                 str = ni.GetPhysicalAddress().ToString();
                 break;
             }

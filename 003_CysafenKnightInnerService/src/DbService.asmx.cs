@@ -426,7 +426,7 @@ namespace Cysafen.Knight.InnerService
         public bool ModifyDBPassword(DatabaseType type,string userName, string password)
         {
             bool result = DataBaseController.GetInstance(type).ModifyDBPassword(userName, password);
-            if ("root".Equals(userName))
+            if (result && type == DatabaseType.MySql && "root".Equals(userName))
             {
                 new KnightConfig().UpdateConfigDBUserName("MySQL", userName, password);
             }

@@ -403,7 +403,7 @@ namespace Cysafen.Knight.InnerService
         public string GetDiskUsedChart()
         {
             log4.Info("操作系统磁盘使用率");
-            DriveInfo[] drives = DriveInfo.GetDrives();
+            DriveInfo[] drives = Array.FindAll(DriveInfo.GetDrives(), d => d.IsReady);
             StringBuilder builder = new StringBuilder();
             builder.Append("[");
             for (int i = 0; i < drives.Length; i++)
@@ -411,8 +411,8 @@ namespace Cysafen.Knight.InnerService
                 builder.Append("{");
                 builder.AppendFormat("'DriveFormat':'{0}',", drives[i].DriveFormat);
                 builder.AppendFormat("'Name':'{0}',", drives[i].Name.TrimEnd('\\'));
-                builder.AppendFormat("'TotalFreeSpace':{0},", (drives[i].TotalFreeSpace / (1024 * 1024 * 1024.0)).ToString("n"));
-                builder.AppendFormat("'TotalSize':{0},", (drives[i].TotalSize / (1024 * 1024 * 1024.0)).ToString("n"));
+                builder.AppendFormat("'TotalFreeSpace':{0},", (drives[i].TotalFreeSpace / (1024 * 1024 * 1024.0)).ToString("F2", System.Globalization.CultureInfo.InvariantCulture));
+                builder.AppendFormat("'TotalSize':{0},", (drives[i].TotalSize / (1024 * 1024 * 1024.0)).ToString("F2", System.Globalization.CultureInfo.InvariantCulture));
                 builder.AppendFormat("'VolumeLabel':'{0}'", drives[i].VolumeLabel == "" ? "系统磁盘" : drives[i].VolumeLabel);
                 builder.Append("}");
                 if (i < drives.Length - 1)
@@ -873,6 +873,7 @@ namespace Cysafen.Knight.InnerService
         /// </summary>
         [WebMethod(Description = "iis监控")]
         [SoapHeader("_Uh", Direction = System.Web.Services.Protocols.SoapHeaderDirection.In)]
+        [KnightSoapExtension()]
         public List<WebSiteInfo> Iismonitor(WebSvrType type)
         {
             log4.Info("iis监控");
@@ -885,6 +886,7 @@ namespace Cysafen.Knight.InnerService
         /// </summary>
         [WebMethod(Description = "站点信息")]
         [SoapHeader("_Uh", Direction = System.Web.Services.Protocols.SoapHeaderDirection.In)]
+        [KnightSoapExtension()]
         public WebSiteInfo SiteInfo(WebSvrType type, string Name)
         {
             log4.Info("站点信息");
@@ -897,6 +899,7 @@ namespace Cysafen.Knight.InnerService
         /// <returns>创建线程的名称</returns>
         [WebMethod(Description = "创建站点，线程操作")]
         [SoapHeader("_Uh", Direction = System.Web.Services.Protocols.SoapHeaderDirection.In)]
+        [KnightSoapExtension()]
         public string SiteCrt(WebSvrType type, WebSiteInfo site)
         {
             log4.Info("创建站点");
@@ -910,6 +913,7 @@ namespace Cysafen.Knight.InnerService
         }
         [WebMethod(Description = "创建站点,无线程操作")]
         [SoapHeader("_Uh", Direction = System.Web.Services.Protocols.SoapHeaderDirection.In)]
+        [KnightSoapExtension()]
         public bool SiteCrt2(WebSvrType type, WebSiteInfo site)
         {
             WebSiteController controller = new WebSiteController(type);
@@ -920,6 +924,7 @@ namespace Cysafen.Knight.InnerService
         }
         [WebMethod(Description = "创建站点,无线程操作创建user用户")]
         [SoapHeader("_Uh", Direction = System.Web.Services.Protocols.SoapHeaderDirection.In)]
+        [KnightSoapExtension()]
         public void SiteCrt3(WebSvrType type, WebSiteInfo site)
         {
             if (!Directory.Exists(site.SiteDir))
@@ -976,6 +981,7 @@ namespace Cysafen.Knight.InnerService
         /// </summary>
         [WebMethod(Description = "站点编辑")]
         [SoapHeader("_Uh", Direction = System.Web.Services.Protocols.SoapHeaderDirection.In)]
+        [KnightSoapExtension()]
         public bool SiteEdt(WebSvrType type, string oldName, WebSiteInfo site)
         {
             log4.Info("站点编辑");
@@ -988,6 +994,7 @@ namespace Cysafen.Knight.InnerService
         /// </summary>
         [WebMethod(Description = "删除站点")]
         [SoapHeader("_Uh", Direction = System.Web.Services.Protocols.SoapHeaderDirection.In)]
+        [KnightSoapExtension()]
         public bool SiteDel(WebSvrType type, string Name)
         {
             log4.Info("删除站点");
@@ -1004,6 +1011,7 @@ namespace Cysafen.Knight.InnerService
         /// </summary>
         [WebMethod(Description = "站点是否存在")]
         [SoapHeader("_Uh", Direction = System.Web.Services.Protocols.SoapHeaderDirection.In)]
+        [KnightSoapExtension()]
         public bool SiteExist(WebSvrType type, string Name)
         {
             log4.Info("站点是否存在");
@@ -1017,6 +1025,7 @@ namespace Cysafen.Knight.InnerService
         /// <param name="isRun">True-启动，False-停止</param>
         [WebMethod(Description = "启动或停止站点;True-启动，False-停止")]
         [SoapHeader("_Uh", Direction = System.Web.Services.Protocols.SoapHeaderDirection.In)]
+        [KnightSoapExtension()]
         public bool SiteStatus(WebSvrType type, string Name, bool isRun)
         {
             log4.Info("启动或停止站点;True-启动，False-停止");
@@ -1936,6 +1945,8 @@ namespace Cysafen.Knight.InnerService
         /// 禁用默认共享
         /// </summary>
         [WebMethod(Description = "禁用默认共享")]
+        [SoapHeader("_Uh", Direction = System.Web.Services.Protocols.SoapHeaderDirection.In)]
+        [KnightSoapExtension()]
         public string ProShare()
         {
             log4.Info("禁用默认共享");
@@ -2000,6 +2011,8 @@ namespace Cysafen.Knight.InnerService
         /// </summary>
         /// <param name="filter">筛选器</param>
         [WebMethod(Description = "添加ipsec筛选器")]
+        [SoapHeader("_Uh", Direction = System.Web.Services.Protocols.SoapHeaderDirection.In)]
+        [KnightSoapExtension()]
         public bool AddFilter(Cysafen.Knight.Core.Common.Utility.IPsec.IpsecFilter filter)
         {
             return Cysafen.Knight.Core.Common.Utility.IPsec.IPS.AddFilterToFilterList(filter);
@@ -2009,6 +2022,8 @@ namespace Cysafen.Knight.InnerService
         /// </summary>
         /// <param name="isblack">是否为黑名单</param>
         [WebMethod(Description = "激活策略筛选器")]
+        [SoapHeader("_Uh", Direction = System.Web.Services.Protocols.SoapHeaderDirection.In)]
+        [KnightSoapExtension()]
         public bool PolicyIsActivated(bool isblack)
         {
             return Cysafen.Knight.Core.Common.Utility.IPsec.IPS.PolicyIsActivated(isblack);
@@ -2140,6 +2155,8 @@ namespace Cysafen.Knight.InnerService
         /// 修改策略相应的规则
         /// </summary>
         [WebMethod(Description = "添加策略之后添加相应的规则")]
+        [SoapHeader("_Uh", Direction = System.Web.Services.Protocols.SoapHeaderDirection.In)]
+        [KnightSoapExtension()]
         public bool AddRule(bool isDeny)
         {
             return Cysafen.Knight.Core.Common.Utility.IPsec.IPS.AddRule(isDeny);
@@ -2203,6 +2220,7 @@ namespace Cysafen.Knight.InnerService
         /// </summary>
         [WebMethod(Description = "程序第一次启动")]
         [SoapHeader("_Uh", Direction = System.Web.Services.Protocols.SoapHeaderDirection.In)]
+        [KnightSoapExtension()]
         public void Start2()
         {
             _Common = new Common();

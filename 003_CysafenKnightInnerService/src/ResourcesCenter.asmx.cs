@@ -163,6 +163,7 @@ namespace Cysafen.Knight.InnerService
 		/// </summary>
 		[WebMethod(Description = "获取下载的配置信息")]
 		[SoapHeader("_Uh", Direction = SoapHeaderDirection.In)]
+		[KnightSoapExtension]
 		public string GetDownloadSettings()
         {
             log4.Info("获取下载的配置信息");
@@ -177,6 +178,7 @@ namespace Cysafen.Knight.InnerService
 		/// <param name="isDelete">是否删除</param>
 		[WebMethod(Description = "设置默认的下载位置，软件是否立即安装或者手动安装，软件下载之后是否立即删除还是不删除")]
 		[SoapHeader("_Uh", Direction = SoapHeaderDirection.In)]
+		[KnightSoapExtension]
 		public void SetDownloadSettings(string defaultPath, string isInstall, string isDelete)			
 		{
             log4.Info("设置默认的下载位置，软件是否立即安装或者手动安装，软件下载之后是否立即删除还是不删除");

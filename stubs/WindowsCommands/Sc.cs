@@ -1,7 +1,7 @@
 // Stand-in for Windows' sc.exe: "sc create <name> binpath= <path> displayname= <text> start= <mode>" and
 // "sc delete <name>", as SystemService issues them. The services are kept in services.txt under StateDir,
 // one a line: name, binpath, displayname, start (tab-separated).
-// SystemService finds success by the word "Success" after the first character, so that is how it is printed.
+// Success is printed as sc.exe prints it, "[SC] CreateService SUCCESS".
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -37,7 +37,7 @@ namespace WindowsCommands
             string[] entry = { args[0], Option(args, "binpath="), Option(args, "displayname="), Option(args, "start=") };
             services.Add(string.Join("\t", entry));
             File.WriteAllLines(ServicesFile, services);
-            Console.WriteLine("[SC] CreateService Success");
+            Console.WriteLine("[SC] CreateService SUCCESS");
             return 0;
         }
 
@@ -51,7 +51,7 @@ namespace WindowsCommands
                 return 1060;
             }
             File.WriteAllLines(ServicesFile, services);
-            Console.WriteLine("[SC] DeleteService Success");
+            Console.WriteLine("[SC] DeleteService SUCCESS");
             return 0;
         }
 

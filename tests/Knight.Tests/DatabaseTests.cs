@@ -184,6 +184,9 @@ namespace Knight.Tests
             Assert.Equal(new object[] { "127.0.0.1", 1, "sa", "p" }, new object[] { info.Server, info.Port, info.User, info.Password });
             Assert.Equal(Account.User, _db.GetMySqlConnectionStr().User);
             Assert.False(_db.GetSqlConn());
+            // root 的密码在 SQL Server 上改不成：MySQL 的连接配置不变
+            Assert.False(_db.ModifyDBPassword(DatabaseType.MsSql, "root", "p2"));
+            Assert.Equal(Account.Password, _db.GetMySqlConnectionStr().Password);
             Assert.False(_in.DataBaseExists(DatabaseType.MsSql, "master"));
             Assert.Null(_db.GetDataTable("master", "SELECT 1"));
             Assert.False(_in.MsSQLExist() || _in.MsSQLState());

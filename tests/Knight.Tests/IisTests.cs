@@ -120,6 +120,7 @@ namespace Knight.Tests
             Assert.Equal(string.Empty, Svc.PhpRootPath(WebSvrType.IIS));
 
             Assert.False(Svc.PhpMyAdminExist(WebSvrType.IIS));
+            Assert.Equal(string.Empty, Svc.PhpMyAdminPath(WebSvrType.IIS));
             Assert.True(Svc.InstallPhpMyAdmin(WebSvrType.IIS, php));
             Assert.True(Svc.PhpMyAdminExist(WebSvrType.IIS));
             Assert.Equal(php, Svc.PhpMyAdminPath(WebSvrType.IIS));

@@ -2,7 +2,12 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
+using System.Web;
 using Cysafen.Knight.Entity;
 using Cysafen.Knight.InnerService;
 using Xunit;
@@ -69,6 +74,49 @@ namespace Knight.Tests
             Assert.Empty(_svc.CPUUsage());
             Assert.False(new Common().SendLog());
             Assert.False(new Common().Report());
+        }
+
+        /// <summary>
+        /// SendLog 发不出去时日志保留；经代理（127.0.0.1 上的 HttpListener）发出时日志按表单编码，发出后才清空。
+        /// </summary>
+        [Fact]
+        public void SendLogPostsTheEncodedLogAndEmptiesItOnlyAfterward()
+        {
+            string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "log-file.txt");
+            File.AppendAllText(log, "a&b=c+d%\r\n", Encoding.Default);
+            Common common = new Common();
+            common.Init();
+            Assert.False(common.SendLog());
+            Assert.Contains("a&b=c+d%", File.ReadAllText(log, Encoding.Default));
+
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            IWebProxy proxy = WebRequest.DefaultWebProxy;
+            using (HttpListener listener = new HttpListener())
+            {
+                listener.Prefixes.Add("http://*:" + port + "/");
+                listener.Start();
+                Task<string> vendor = Task.Run(() =>
+                {
+                    HttpListenerContext ctx = listener.GetContext();
+                    using (StreamReader reader = new StreamReader(ctx.Request.InputStream))
+                    using (ctx.Response)
+                        return reader.ReadToEnd();
+                });
+                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
+                try
+                {
+                    Assert.True(common.SendLog());
+                }
+                finally
+                {
+                    WebRequest.DefaultWebProxy = proxy;
+                }
+                Assert.Contains("a&b=c+d%<br />", HttpUtility.ParseQueryString(vendor.Result)["text"]);
+                Assert.Equal("", File.ReadAllText(log));
+            }
         }
     }
 }

@@ -157,6 +157,8 @@ namespace Knight.Tests
             Assert.Equal("自动", SystemService.GetServiceStartMode("KnightTest"));
             SystemService.SetStartMode("KnightTest", 2);
             Assert.Equal("禁用", SystemService.GetServiceStartMode("KnightTest"));
+            Assert.False(SystemService.SetServiceStartMode("KnightTest", "boot"));
+            Assert.Equal("禁用", SystemService.GetServiceStartMode("KnightTest"));
             Assert.Equal("未知", SystemService.GetServiceStartMode("NoSuchService"));
             Assert.False(SystemService.SetServiceStartMode("NoSuchService", "手动"));
         }
@@ -178,6 +180,17 @@ namespace Knight.Tests
         {
             string drive = @"\{'DriveFormat':'[^']*','Name':'[^']+','TotalFreeSpace':[\d.]+,'TotalSize':[\d.]+,'VolumeLabel':'[^']+'\}";
             Assert.Matches("^\\[" + drive + "(," + drive + ")*\\]$", _svc.GetDiskUsedChart());
+            // A comma-decimal culture writes the sizes the same way.
+            global::System.Globalization.CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new global::System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Matches("^\\[" + drive + "(," + drive + ")*\\]$", _svc.GetDiskUsedChart());
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -206,7 +219,6 @@ namespace Knight.Tests
             string state = Cmds(), control = @"SYSTEM\CurrentControlSet\Control", winreg = control + @"\SecurePipeServers\winreg";
             Key(winreg).Close();
             Key(@"SYSTEM\CurrentControlSet\Services\lanmanserver").Close();
-            Key(@"SYSTEM\ControlSet001\Services\lanmanserver").Close();
             // Before the key exists the call gives the exception's message.
             if (Lm.OpenSubKey(control + @"\Lsa") == null) Assert.NotEqual("True", _svc.ForbidPZ());
             Assert.Equal("True", _svc.AllowGuest());
@@ -218,9 +230,9 @@ namespace Knight.Tests
             Assert.Equal("True", _svc.ForbidPZ());
             Assert.Equal(0, Val(control + @"\Lsa", "DisableDomainCreds"));
             Assert.Equal("True", _svc.DelGX());
-            Assert.Equal("", Val(@"SYSTEM\ControlSet001\Services\lanmanserver\parameters", "NullSessionShares"));
+            Assert.Empty((string[])Val(@"SYSTEM\CurrentControlSet\Services\lanmanserver\parameters", "NullSessionShares"));
             Assert.Equal("True", _svc.DelMMGD());
-            Assert.Equal("", Val(@"SYSTEM\CurrentControlSet\Services\lanmanserver\parameters", "NullSessionPipes"));
+            Assert.Empty((string[])Val(@"SYSTEM\CurrentControlSet\Services\lanmanserver\parameters", "NullSessionPipes"));
             Assert.Equal("True", _svc.SetPath());
             Assert.Empty((string[])Val(winreg + @"\AllowedExactPaths", "Machine"));
             Assert.Equal("True", _svc.RestorePath());

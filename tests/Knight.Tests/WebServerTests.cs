@@ -46,14 +46,14 @@ namespace Knight.Tests
             Invoke("OnStart", new object[] { new string[0] });
         }
 
-        private string Soap(string header)
+        private string Soap(string header, string method = "GetResourceCenter", string args = "")
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + _port + "/ResourcesCenter.asmx");
             request.Method = "POST";
             request.ContentType = "text/xml; charset=utf-8";
-            request.Headers.Add("SOAPAction", "\"http://tempuri.org/GetResourceCenter\"");
+            request.Headers.Add("SOAPAction", "\"http://tempuri.org/" + method + "\"");
             byte[] body = Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Header>"
-                + header + "</soap:Header><soap:Body><GetResourceCenter xmlns=\"http://tempuri.org/\" /></soap:Body></soap:Envelope>");
+                + header + "</soap:Header><soap:Body><" + method + " xmlns=\"http://tempuri.org/\">" + args + "</" + method + "></soap:Body></soap:Envelope>");
             using (Stream stream = request.GetRequestStream())
                 stream.Write(body, 0, body.Length);
             WebResponse response;
@@ -78,6 +78,8 @@ namespace Knight.Tests
             string fault = Soap("<UserHeader xmlns=\"http://tempuri.org/\"><UserName>KnightWebServiceUserName</UserName><Password>wrong</Password></UserHeader>");
             Assert.Contains("soap:Fault", fault);
             Assert.Contains("用户名、密码错误", fault);
+            // The download settings are refused without the header too.
+            Assert.Contains("soap:Fault", Soap("", "SetDownloadSettings", "<defaultPath>/tmp</defaultPath><isInstall>true</isInstall><isDelete>true</isDelete>"));
         }
 
         [Fact]

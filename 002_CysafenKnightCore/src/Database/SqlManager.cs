@@ -8,8 +8,9 @@ namespace Cysafen.Knight.Core.Database
     public class SqlManager
     {
         /// <summary>
-        /// 要操作的数据库
+        /// 要操作的数据库（每个线程各自的，设置后在同一线程里使用）
         /// </summary>
+        [global::System.ThreadStatic]
         public static string DBName = "master";
 
         private static readonly SqlManager _instance = new SqlManager();

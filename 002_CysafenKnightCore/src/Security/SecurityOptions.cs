@@ -53,12 +53,13 @@ namespace Cysafen.Knight.Core.Security
             {
             // A missing key makes OpenSubKey return null; the resulting exception is caught and
             // its message returned.
-            RegistryKey key = Registry.LocalMachine.OpenSubKey(path, true);
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(path, true))
+            {
             // With DWord the string must convert to a number, e.g. "1", or SetValue throws and the
             // message is returned.
             key.SetValue(parameter,value, valueKind);
             key.Flush();
-            key.Close();
+            }
             // bool.ToString() gives "True", so callers have to compare against that text.
             return true.ToString();
         }
@@ -99,10 +100,11 @@ namespace Cysafen.Knight.Core.Security
             }
             try
             {
-            RegistryKey key = Registry.LocalMachine.OpenSubKey(path, true);
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(path, true))
+            {
             key.SetValue(parameter, value, valueKind);
             key.Flush();
-            key.Close();
+            }
             return true.ToString();
         }
         catch (Exception ex) { return ex.Message.ToString(); }
@@ -115,10 +117,13 @@ namespace Cysafen.Knight.Core.Security
         {
             bool flag = false;
             RegistryKey indexKey = Registry.LocalMachine;
-            // The parent key is opened for write; if it is missing the null key makes
-            // GetSubKeyNames throw, and that is not caught here.
-            RegistryKey key = indexKey.OpenSubKey(path, true);
-            string[] subKeyNames = key.GetSubKeyNames();
+            // The parent key is opened for reading and closed after; if it is missing the null key
+            // makes GetSubKeyNames throw, and that is not caught here.
+            string[] subKeyNames;
+            using (RegistryKey key = indexKey.OpenSubKey(path))
+            {
+                subKeyNames = key.GetSubKeyNames();
+            }
             foreach (string subkeyName in subKeyNames)
             {
                 // The subkey name comparison is exact and case-sensitive.
@@ -164,10 +169,11 @@ namespace Cysafen.Knight.Core.Security
             }
             try
             {
-                // Same result strings as setRegistValue, but the key is not flushed or closed
-                // here.
-                RegistryKey key = Registry.LocalMachine.OpenSubKey(path, true);
-                key.SetValue(parameter,value, valueKind);
+                // Same result strings as setRegistValue, but the key is not flushed here.
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(path, true))
+                {
+                    key.SetValue(parameter,value, valueKind);
+                }
                 return true.ToString();
             }
             catch (Exception ex) { return ex.Message.ToString(); }
@@ -202,8 +208,10 @@ namespace Cysafen.Knight.Core.Security
             }
             try
             {
-                RegistryKey key = Registry.LocalMachine.OpenSubKey(path, true);
-                key.SetValue(parameter, value, valueKind);
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(path, true))
+                {
+                    key.SetValue(parameter, value, valueKind);
+                }
                 return true.ToString();
             }
             catch (Exception ex) { return ex.Message.ToString(); }
@@ -278,14 +286,13 @@ namespace Cysafen.Knight.Core.Security
         #region DelGX
         public string DelGX()
         {
-            // This writes under ControlSet001, while DelMMGD writes under CurrentControlSet.
-            string path = @"SYSTEM\ControlSet001\Services\lanmanserver\parameters";
+            string path = @"SYSTEM\CurrentControlSet\Services\lanmanserver\parameters";
             string name = path.Substring(path.LastIndexOf(@"\") + 1).Trim();
             string regTop = path.Substring(0, path.LastIndexOf(@"\")).Trim();
             string parameter = "NullSessionShares";
-            // The empty string clears the NullSessionShares list.
-            string value = string.Empty;
-            string mytype = "String";
+            // The empty list clears the NullSessionShares list.
+            string[] value = new string[0];
+            string mytype = "MultiString";
             
 
             if (!IsRegeditExist(name, regTop))
@@ -304,9 +311,9 @@ namespace Cysafen.Knight.Core.Security
             string name = path.Substring(path.LastIndexOf(@"\") + 1).Trim();
             string regTop = path.Substring(0, path.LastIndexOf(@"\")).Trim();
             string parameter = "NullSessionPipes";
-            // The empty string clears the NullSessionPipes list.
-            string value = string.Empty;
-            string mytype = "String";
+            // The empty list clears the NullSessionPipes list.
+            string[] value = new string[0];
+            string mytype = "MultiString";
 
             if (!IsRegeditExist(name, regTop))
             {

@@ -111,7 +111,7 @@ namespace Cysafen.Knight.Core.System
               // be read.
               string path = proc.MainModule.FileName;
               proc.Kill();
-              // This does not wait for the killed process to exit before starting the new one.
+              proc.WaitForExit();
               Process.Start(path);
               return true;
           }

@@ -52,12 +52,13 @@ namespace Cysafen.Knight.Core.System
             string cmd = string.Format("sc create {0} binpath= {1} displayname= {2} start= auto",
                                          QuoteArg(serviceName), QuoteArg(exePath), QuoteArg(displayName));
             string message = Command.RunCommand(cmd);
-            // Success is found by searching sc.exe output for a localized word. Only zh-CN and the
-            // English text are handled, so any other UI language always reports failure.
+            // Success is found by searching sc.exe output for a localized word, in any case (sc
+            // prints "SUCCESS"). Only zh-CN and the English text are handled, so any other UI
+            // language always reports failure.
             string Tip = global::System.Globalization.CultureInfo.CurrentCulture.Name.Equals("zh-CN") ? "成功" : "Success";
             // The word must appear after the first character of the output. A match at index 0
             // counts as failure.
-            if (message.IndexOf(Tip) > 0)
+            if (message.IndexOf(Tip, StringComparison.OrdinalIgnoreCase) > 0)
             {
                 //20091215 新增启动服务
                 StartService(serviceName);
@@ -82,7 +83,7 @@ namespace Cysafen.Knight.Core.System
             StopService(serviceName);
             string Tip = global::System.Globalization.CultureInfo.CurrentCulture.Name.Equals("zh-CN") ? "成功" : "Success";
             string message = Command.RunCommand("sc delete " + QuoteArg(serviceName));
-            if (message.IndexOf(Tip) > 0)
+            if (message.IndexOf(Tip, StringComparison.OrdinalIgnoreCase) > 0)
             {
                 return true;
             }
@@ -382,15 +383,18 @@ namespace Cysafen.Knight.Core.System
             {
                 Microsoft.Win32.RegistryKey root = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(string.Format(@"SYSTEM\CurrentControlSet\Services\{0}", serviceName), true);
                 int  model = 0;
-                // Any mode string other than the three listed leaves model at 0, and 0 is still
-                // written.
+                // Any mode string other than the three listed leaves model at 0: nothing is
+                // written and the result is false.
                 if (mode.Equals("自动")) { model = 2; }
                 if (mode.Equals("手动")) { model = 3; }
                 if (mode.Equals("禁用")) { model = 4; }
-                root.SetValue("Start",model);
+                if (model != 0)
+                {
+                    root.SetValue("Start",model);
+                    result = true;
+                }
                  
                 root.Close();
-                result = true;
                 }
              catch (Exception ex)
             {
@@ -407,9 +411,9 @@ namespace Cysafen.Knight.Core.System
         /// <returns></returns>
          public static bool CanStartService(string serviceName)
          {
-              // This probe changes state. A stopped service is started and then stopped again. A
-              // paused service ends up stopped.
-              bool flag = GetServiceState(serviceName)==1;
+              // This probe changes state: a stopped service is started and then stopped again. A
+              // running or paused service (1 or 2) can be started as it is.
+              bool flag = GetServiceState(serviceName) >= 1;
              bool result = false;
              if (flag)
              {

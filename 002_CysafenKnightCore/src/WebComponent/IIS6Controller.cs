@@ -185,10 +185,10 @@ namespace Cysafen.Knight.Core.WebComponent
                     File.Copy(PhpDir + @"\libmhash.dll", @"C:\WINDOWS\libmhash.dll");
                 }
                 Cysafen.Knight.Core.System.Account.SetFolderACL(PhpDir, @"BUILTIN\Users",
-                FileSystemRights.ReadData | FileSystemRights.WriteData | FileSystemRights.AppendData |
-                FileSystemRights.ReadExtendedAttributes | FileSystemRights.WriteExtendedAttributes |
+                FileSystemRights.ReadData |
+                FileSystemRights.ReadExtendedAttributes |
                 FileSystemRights.ExecuteFile | FileSystemRights.ReadAttributes |
-                FileSystemRights.WriteAttributes | FileSystemRights.ReadPermissions |
+                FileSystemRights.ReadPermissions |
                 FileSystemRights.Synchronize, AccessControlType.Allow);
                 return true;
             }
@@ -212,13 +212,13 @@ namespace Cysafen.Knight.Core.WebComponent
             string currentValue = PropertyValue("DefaultDoc").ToString();
             if (currentValue.IndexOf("index.php", StringComparison.CurrentCultureIgnoreCase) > -1)
             {
-                currentValue = currentValue.Replace("index.php", "");
+                currentValue = string.Join(",", Array.FindAll(currentValue.Split(','), doc => !doc.Trim().Equals("index.php", StringComparison.OrdinalIgnoreCase)));
                 PropertyValue("DefaultDoc", currentValue);
             }
             // && short-circuits, so the script map is left untouched when removing the extension
             // fails; true only if both succeed.
             return iis6Assist.EditExtends(false, "php", "") && 
-                iis6Assist.EditScriptMap(false, ".php", "");
+                iis6Assist.EditScriptMap(false, "", ".php");
         }
         #endregion
 
@@ -318,9 +318,9 @@ namespace Cysafen.Knight.Core.WebComponent
                     IsSingleAppPool = true
                 };
                 string userPWord = Common.StringUtility.RandomStr(8);
-                // Next(0, 100) gives 0 to 99, e.g. "Knight_phpadmin42", so repeated installs can
-                // pick an existing name.
-                string accountName = string.Format("Knight_{0}{1}", phpAdminSite.Name, new Random().Next(0, 100));
+                // Next(0, 100000) gives 0 to 99999, e.g. "Knight_phpadmin42", at most the 20
+                // characters of a Windows account name.
+                string accountName = string.Format("Knight_{0}{1}", phpAdminSite.Name, new Random().Next(0, 100000));
                 Cysafen.Knight.Core.System.Account.CreateAccount(accountName, userPWord, "小骑士创建访问IIS的匿名用户" + accountName);
                 // The folder rights go to the new account before the site is created with that
                 // account and its password.

@@ -25,6 +25,10 @@ namespace Cysafen.Knight.Core.WebComponent
         {
                  
             DirectoryEntry iis = GetRootEntry();          
+            if (iis == null)
+            {
+                return new string[0];
+            }
                 List<string> strList = new List<string>();
             foreach (DirectoryEntry item in iis.Children)
                 {
@@ -32,6 +36,7 @@ namespace Cysafen.Knight.Core.WebComponent
                     {
                         strList.Add(item.Properties["ServerComment"].Value.ToString());
                     }
+                    Dispose(item);
                 }
             iis.Close();
          
@@ -229,6 +234,7 @@ namespace Cysafen.Knight.Core.WebComponent
                 {
                     webSites.Add(PropertyValue(item, "ServerComment"));
                 }
+                Dispose(item);
             }
             return webSites;
         }
@@ -294,7 +300,11 @@ namespace Cysafen.Knight.Core.WebComponent
             int id = 0;
             WebSiteInfo info = iis6Assist.GetSiteConfig(name, out id);
             // Log folders are named after the site id. For example, id 3 gives
-            // "<SiteLogDir>\W3SVC3". An unknown name leaves info null, and this line throws.
+            // "<SiteLogDir>\W3SVC3". An unknown name gives an empty string.
+            if (info == null)
+            {
+                return string.Empty;
+            }
             return string.Format(@"{0}\W3SVC{1}", info.SiteLogDir,id);
         }
 

@@ -334,7 +334,7 @@ namespace Cysafen.Knight.Core.WebComponent
                     website = site;
                 }
             }
-            if (website != null)
+            if (website != null && website.Applications[0].VirtualDirectories[string.Format("/{0}", "phpadmin")] != null)
             {
                 string sPath = website.Applications[0].VirtualDirectories[string.Format("/{0}", "phpadmin")].Attributes["physicalPath"].Value.ToString();
                 if (!string.IsNullOrEmpty(sPath))//若存在
@@ -368,8 +368,16 @@ namespace Cysafen.Knight.Core.WebComponent
             }
             if (website != null)
             {
-                // This maps "/phpadmin" under the root application of site 1 to the given folder.
-                website.Applications[0].VirtualDirectories.Add(string.Format("/{0}", "phpadmin"), PhpAdminPath);
+                // This maps "/phpadmin" under the root application of site 1 to the given folder;
+                // an existing one is pointed at the folder.
+                if (website.Applications[0].VirtualDirectories[string.Format("/{0}", "phpadmin")] != null)
+                {
+                    website.Applications[0].VirtualDirectories[string.Format("/{0}", "phpadmin")]["physicalPath"] = PhpAdminPath;
+                }
+                else
+                {
+                    website.Applications[0].VirtualDirectories.Add(string.Format("/{0}", "phpadmin"), PhpAdminPath);
+                }
                 // Without this commit the new virtual directory is not saved.
                 manager.CommitChanges();
                 return true;

@@ -19,15 +19,19 @@ namespace Cysafen.Knight.InnerService.Helper
                 byte[] ivArray = Encoding.UTF8.GetBytes(IV);
                 byte[] toEncryptArray = Convert.FromBase64String(cipherText);
 
-                RijndaelManaged rDel = new RijndaelManaged();
+                using (RijndaelManaged rDel = new RijndaelManaged())
+                {
                 rDel.Key = keyArray;
                 rDel.IV = ivArray;
                 rDel.Mode = CipherMode.CBC;
                 rDel.Padding = PaddingMode.PKCS7;
 
-                ICryptoTransform cTransform = rDel.CreateDecryptor();
+                using (ICryptoTransform cTransform = rDel.CreateDecryptor())
+                {
                 byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
                 return Encoding.UTF8.GetString(resultArray);
+                }
+                }
             }
             else
             {
@@ -42,7 +46,8 @@ namespace Cysafen.Knight.InnerService.Helper
         {
             if (!string.IsNullOrEmpty(text))
             {
-                RijndaelManaged rDel = new RijndaelManaged();
+                using (RijndaelManaged rDel = new RijndaelManaged())
+                {
                 rDel.Mode = CipherMode.CBC;
                 rDel.Padding = PaddingMode.PKCS7;
 
@@ -54,12 +59,15 @@ namespace Cysafen.Knight.InnerService.Helper
                 rDel.IV = ivArray;
                 rDel.Key = keyArray;
 
-                ICryptoTransform cTransform = rDel.CreateEncryptor();
+                using (ICryptoTransform cTransform = rDel.CreateEncryptor())
+                {
 
                 byte[] bteText = Encoding.UTF8.GetBytes(text);
                 byte[] resultArray = cTransform.TransformFinalBlock(bteText, 0, bteText.Length);
 
                 return Convert.ToBase64String(resultArray);
+                }
+                }
             }
             else
             {

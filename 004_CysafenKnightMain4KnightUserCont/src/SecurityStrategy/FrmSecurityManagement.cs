@@ -286,9 +286,9 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SecurityStrategy
 
                 // Same cell mapping as the black list: 0 SrcAddr, 3 Dstport, 2 DstAddr.
                 if (InService.DeleteFilter("whiteFilterList", dataGridView2.CurrentRow.Cells[0].Value.ToString(), dataGridView2.CurrentRow.Cells[3].Value.ToString(), dataGridView2.CurrentRow.Cells[2].Value.ToString())) {
-                    btnRefreshBlackList.Enabled = false;
+                    btnRefreshWhiteList.Enabled = false;
                     dataGridView2.DataSource = InService.ReloadFilterList(false);
-                    btnRefreshBlackList.Enabled = true;
+                    btnRefreshWhiteList.Enabled = true;
                     MessageBox.Show("删除成功");
                 }
                 else {

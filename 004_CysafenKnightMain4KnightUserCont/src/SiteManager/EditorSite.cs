@@ -168,11 +168,11 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
                     toolTip1.Show("请填写站点名字", DetailsNameTextBox);
                     return;
                 }
-                // Any text int.Parse accepts, except 0, passes this check. Non-numeric text throws
-                // and ends in the catch below.
+                // Only ports 1 to 65535 pass this check. Non-numeric text throws and ends in the
+                // catch below.
                 if (!string.IsNullOrEmpty(PortTextBox.Text))
                 {
-                    if (int.Parse(PortTextBox.Text) == 0 )
+                    if (int.Parse(PortTextBox.Text) <= 0 || int.Parse(PortTextBox.Text) > 65535)
                     {
                         toolTip1.Show("不在有效的端口范围内", PortTextBox);
                         return;
@@ -189,7 +189,6 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
                 SiteDetailsGroupBox.Enabled = false;
                 pictureBox7.Visible = true;
                 label1.Visible = true;
-                _OldName = DetailsNameTextBox.Text;
                 //网站名
                 siteManger.Name = DetailsNameTextBox.Text;
                 //网站端口
@@ -219,6 +218,7 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
                 }
               // Empty or non-numeric bandwidth text throws here and is reported by the catch.
               siteManger.BandLimit=long.Parse(BandTextBox.Text);
+              siteManger.ConnLimit = int.Parse(maxTextBox.Text);
               siteManger.NetVer = DotnetEditionTextBox.Text;
               siteManger.SiteLogDir = LogtextBox.Text;
               // An empty log directory becomes C:\log in both the box and siteManger. The later
@@ -275,6 +275,7 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
             }
             string[]strs = null;
             DetailsNameTextBox.Text = siteManger.Name;
+            _OldName = siteManger.Name;
             DetailsPathTextBox.Text = siteManger.SiteDir;
             LogtextBox.Text = siteManger.SiteLogDir;
              //网站域名
@@ -320,7 +321,7 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
             {
                 for (int i = 0; i < DotnetEditionTextBox.Items.Count; i++)
                 {
-                    if (DotnetEditionTextBox.Items[i].ToString().IndexOf(selecturl) > 0)
+                    if (!string.IsNullOrEmpty(selecturl) && DotnetEditionTextBox.Items[i].ToString().IndexOf(selecturl) > -1)
                     {
                         DotnetEditionTextBox.SelectedIndex = i;
                         break;
@@ -397,7 +398,7 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
         private void btn_DefaultDown_Click(object sender, EventArgs e)
         {
             int index = this.DetailDefaultListBox.SelectedIndex;
-            if (index < this.DetailDefaultListBox.Items.Count - 1)
+            if (index > -1 && index < this.DetailDefaultListBox.Items.Count - 1)
             {
                 object item = this.DetailDefaultListBox.SelectedItem;
 
@@ -429,7 +430,7 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
         private void btn_DomainDown_Click(object sender, EventArgs e)
         {
             int index = this.DetailsDomainListBox.SelectedIndex;
-            if (index < this.DetailsDomainListBox.Items.Count - 1)
+            if (index > -1 && index < this.DetailsDomainListBox.Items.Count - 1)
             {
                 object item = this.DetailsDomainListBox.SelectedItem;
 
@@ -534,6 +535,10 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
             }
             else
             {
+                if (e.Error != null)
+                {
+                    MessageBox.Show("修改失败！\n错误信息为：\n" + e.Error.Message);
+                }
                 SiteDetailsGroupBox.Enabled = true;
                 label1.Visible = false;
                 pictureBox7.Visible = false;
