@@ -370,13 +370,14 @@ namespace Cysafen.Knight.Core.WebComponent
             {
                 // This maps "/phpadmin" under the root application of site 1 to the given folder;
                 // an existing one is pointed at the folder.
-                if (website.Applications[0].VirtualDirectories[string.Format("/{0}", "phpadmin")] != null)
+                VirtualDirectoryCollection dirs = website.Applications[0].VirtualDirectories;
+                if (dirs["/phpadmin"] != null)
                 {
-                    website.Applications[0].VirtualDirectories[string.Format("/{0}", "phpadmin")]["physicalPath"] = PhpAdminPath;
+                    dirs["/phpadmin"]["physicalPath"] = PhpAdminPath;
                 }
                 else
                 {
-                    website.Applications[0].VirtualDirectories.Add(string.Format("/{0}", "phpadmin"), PhpAdminPath);
+                    dirs.Add("/phpadmin", PhpAdminPath);
                 }
                 // Without this commit the new virtual directory is not saved.
                 manager.CommitChanges();
