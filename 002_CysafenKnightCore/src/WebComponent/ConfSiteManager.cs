@@ -341,9 +341,15 @@ namespace Cysafen.Knight.Core.WebComponent
 
         #region 辅助
 
+        /// <summary>配置文件的读写互斥（线程中建站点时，其他调用同时读写会共享冲突）</summary>
+        private static readonly object ConfLock = new object();
+
         protected internal List<string> Read()
         {
-            return new List<string>(File.ReadAllLines(ConfFile));
+            lock (ConfLock)
+            {
+                return new List<string>(File.ReadAllLines(ConfFile));
+            }
         }
 
         /// <summary>
@@ -353,14 +359,17 @@ namespace Cysafen.Knight.Core.WebComponent
         {
             try
             {
-                List<string> lines = Read();
-                if (!change(lines))
+                lock (ConfLock)
                 {
-                    return false;
+                    List<string> lines = Read();
+                    if (!change(lines))
+                    {
+                        return false;
+                    }
+                    File.WriteAllLines(ConfFile, lines.ToArray());
+                    Reload();
+                    return true;
                 }
-                File.WriteAllLines(ConfFile, lines.ToArray());
-                Reload();
-                return true;
             }
             catch (Exception ex)
             {
