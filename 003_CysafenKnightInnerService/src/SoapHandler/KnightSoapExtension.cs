@@ -1,40 +1,47 @@
 using System;
-using System.Xml.Serialization;
-using System.Web.Services;
-using System.Web.Services.Description;
 using System.Web.Services.Protocols;
-using System.Security.Cryptography.X509Certificates;
-using System.Security.Cryptography;
-using Cysafen.Knight.Core;
 
 namespace Cysafen.Knight.InnerService.SoapHandler
 {
-    /// <summary>
-    /// 创建用户头
-    /// </summary>
-    public class UserHeader : SoapHeader
+    public class KnightSoapExtension : SoapExtension
     {
-        private string _UserName;
-        private string _Password;
-
-        public string UserName { get { return _UserName; } set { _UserName = value; } }
-
-        public string Password { get { return _Password; } set { _Password = value; } }
-    }
-
-    [AttributeUsage(AttributeTargets.Method)]
-    public class KnightSoapExtensionAttribute : SoapExtensionAttribute
-    {
-        public override Type ExtensionType
+        public override object GetInitializer(Type serviceType)
         {
-            get { return typeof(KnightSoapExtension); }
+            return GetType();
         }
-        private int _Priority = 1;
 
-        public override int Priority
+        public override object GetInitializer(LogicalMethodInfo methodInfo, SoapExtensionAttribute attribute)
         {
-            get { return _Priority; }
-            set { _Priority = value; }
+            return null;
+        }
+
+        public override void Initialize(object initializer)
+        {
+            
+        }
+
+        public override void ProcessMessage(SoapMessage message)
+        {
+            if (message.Stage == SoapMessageStage.AfterDeserialize)
+            {
+                bool isAuthentication = false;
+                foreach (var header in message.Headers)
+                {
+                    if (header is UserHeader)
+                    {
+                        var curHeader = (UserHeader)header;
+                        if (curHeader.UserName == "KnightWebServiceUserName" && curHeader.Password == "YOUR_SERVICE_PASSWORD")
+                        {
+                            isAuthentication = true;
+                            break;
+                        }
+                    }
+                }
+                if (!isAuthentication)
+                {
+                    throw new Exception("用户名、密码错误");
+                }
+            }
         }
     }
 }
