@@ -90,7 +90,7 @@ namespace Cysafen.Knight.InnerService
             PassWord = Encrypt(PassWord);
             try
             {
-                return Configuration.Instance.UserInfo(UserName, PassWord);
+                return Configuration.Instance.SetUserInfo(UserName, PassWord);
             }
             catch (Exception ex)
             {
@@ -242,7 +242,7 @@ namespace Cysafen.Knight.InnerService
             }
             else
             {
-                return Firewall.AddAplication(Path.GetFileName(path), path);
+                return Firewall.AddApplication(Path.GetFileName(path), path);
             }
 
         }
@@ -262,7 +262,7 @@ namespace Cysafen.Knight.InnerService
         [KnightSoapExtension()]
         public string CpuUsage()
         {
-            return CpuMonitor.Instance.DiskData();
+            return CpuMonitor.Instance.GetCpuData();
         }
         /// <summary>
         /// 硬盘读信息
@@ -942,9 +942,9 @@ namespace Cysafen.Knight.InnerService
             }
 
 
-            string samName = Core.Common.StringUtility.RandomStr(8);
+            string password = Core.Common.StringUtility.RandomStr(8);
             string userName = string.Format("Knight_{0}_{1}", (site.Name.Length > 10 ? site.Name.Substring(0, 10) : site.Name), new Random().Next(0, 100));
-            Account.CreateAccount(userName, samName, "小骑士创建访问IIS的匿名用户" + userName);
+            Account.CreateAccount(userName, password, "小骑士创建访问IIS的匿名用户" + userName);
             Account.SetFolderACL(site.SiteDir, userName,
                                              System.Security.AccessControl.FileSystemRights.ReadData
                                              | System.Security.AccessControl.FileSystemRights.WriteData
@@ -957,7 +957,7 @@ namespace Cysafen.Knight.InnerService
                                              | System.Security.AccessControl.FileSystemRights.ReadPermissions
                                              | System.Security.AccessControl.FileSystemRights.Synchronize
                                              , System.Security.AccessControl.AccessControlType.Allow);
-            iis6Assist.IisCreateSiteAndUser(site, userName, samName, 0);
+            iis6Assist.IisCreateSiteAndUser(site, userName, password, 0);
 
         }
         private void SiteCrt(object obj)
@@ -972,7 +972,7 @@ namespace Cysafen.Knight.InnerService
 
         }
 
-        private void GetSetCreateSite()
+        private void SetCreateSiteMsg()
         {
             GlobalEvent.SetMsg("正在添加站点信息");
         }
@@ -1263,7 +1263,7 @@ namespace Cysafen.Knight.InnerService
         [KnightSoapExtension()]
         public bool ApacheUrlRewrite(bool isopen, string sitePath)
         {
-            return ApacheController.ApacheUrlRewrit(isopen, sitePath);
+            return ApacheController.ApacheUrlRewrite(isopen, sitePath);
         }
         /// <summary>
         /// 卸载PHP
@@ -1461,7 +1461,7 @@ namespace Cysafen.Knight.InnerService
         public int MySqlListenPort()
         {
             log4.Info("获取MySQL监听端口");
-            return MySqlManager.Instance.ResetListenPort();
+            return MySqlManager.Instance.GetListenPort();
         }
         /// <summary>
         /// 设置MySql管理员密码
@@ -1862,7 +1862,7 @@ namespace Cysafen.Knight.InnerService
         public string NetFwDelApps(int port, string protocal)
         {
             log4.Info("删除端口");
-            return Core.Security.SafeSecurity.Instance.NetFwDelApps(port, protocal);
+            return Core.Security.SafeSecurity.Instance.NetFwDelPorts(port, protocal);
         }
         /// <summary>
         /// 禁用WSCRIPT
@@ -1884,7 +1884,7 @@ namespace Cysafen.Knight.InnerService
         public string Delhell()
         {
             log4.Info("删除组件hell.application");
-            return Core.Security.SafeSecurity.Instance.Delhell();
+            return Core.Security.SafeSecurity.Instance.DelShell();
         }
         /// <summary>
         /// 删除445端口
@@ -1999,11 +1999,11 @@ namespace Cysafen.Knight.InnerService
         {
             log4.Info("初始化黑白名单的ip和端口");
             List<Core.Common.Utility.IPsec.IpsecFilter> list = null;
-            Core.Common.Utility.IPsec.Reg regeit = new Core.Common.Utility.IPsec.Reg();
+            Core.Common.Utility.IPsec.Reg reg = new Core.Common.Utility.IPsec.Reg();
             if (isblacklist)
-                list = regeit.readFilterEntityList(Core.Common.Utility.IPsec.IPS.RunNetsh("ipsec static show filterlist name= blackFilterList level=verbose"));
+                list = reg.readFilterEntityList(Core.Common.Utility.IPsec.IPS.RunNetsh("ipsec static show filterlist name= blackFilterList level=verbose"));
             else
-                list = regeit.readFilterEntityList(Core.Common.Utility.IPsec.IPS.RunNetsh("ipsec static show filterlist name= whiteFilterList level=verbose"));
+                list = reg.readFilterEntityList(Core.Common.Utility.IPsec.IPS.RunNetsh("ipsec static show filterlist name= whiteFilterList level=verbose"));
             return list;
         }
         /// <summary>
@@ -2097,7 +2097,7 @@ namespace Cysafen.Knight.InnerService
         public bool SetIISrootTimeOut(int timeout)
         {
             log4.Info("设置iis全局站点超时时间（默认超时时间）");
-            return iismgmt.SetRootConenectionTimeOut(timeout);
+            return iismgmt.SetRootConnectionTimeOut(timeout);
         }
         /// <summary>
         ///  设置iis4.0根节点是否保持http连接
@@ -2199,14 +2199,14 @@ namespace Cysafen.Knight.InnerService
         [KnightSoapExtension()]
         public void WriteSiteManger(string Time, string SiteName, string SiteUr)
         {
-            XMlManager.AddSiteManger(Time, SiteName, SiteUr);
+            XMlManager.AddSiteManager(Time, SiteName, SiteUr);
         }
         [WebMethod(Description = "读取新建网站信息文档")]
         [SoapHeader("_Uh", Direction = System.Web.Services.Protocols.SoapHeaderDirection.In)]
         [KnightSoapExtension()]
         public void ReadSiteManger(string Time, string SiteName, string SiteUrl, string UISiteName)
         {
-            XMlManager.ReadSiteManger(Time, SiteName, SiteUrl, UISiteName);
+            XMlManager.UpdateSiteManager(Time, SiteName, SiteUrl, UISiteName);
         }
         [WebMethod(Description = "读取新建网站信息文档")]
         [SoapHeader("_Uh", Direction = System.Web.Services.Protocols.SoapHeaderDirection.In)]

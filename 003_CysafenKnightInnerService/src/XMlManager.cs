@@ -32,7 +32,7 @@ namespace Cysafen.Knight.InnerService
         /// <summary>
         /// 新建网站信息加入列表
         /// </summary>
-        public static void AddSiteManger(string Time, string SiteName, string SiteUrl)
+        public static void AddSiteManager(string Time, string SiteName, string SiteUrl)
         {
             try
             {
@@ -54,7 +54,7 @@ namespace Cysafen.Knight.InnerService
         /// <summary>
         /// 列表中名为 UISiteName 的网站改为新的时间、名称和地址
         /// </summary>
-        public static void ReadSiteManger(string Time, string SiteName, string SiteUrl, string UISiteName)
+        public static void UpdateSiteManager(string Time, string SiteName, string SiteUrl, string UISiteName)
         {
             try
             {

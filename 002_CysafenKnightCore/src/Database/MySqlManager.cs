@@ -88,7 +88,7 @@ namespace Cysafen.Knight.Core.Database
         /// <summary>
         /// my.ini 中的监听端口，未设置时为默认的 3306，读不到 my.ini 时为 0
         /// </summary>
-        public int ResetListenPort()
+        public int GetListenPort()
         {
             try
             {

@@ -33,7 +33,7 @@ namespace Cysafen.Knight.Core.Security
         /// <summary>
         /// 保存新的用户名和密码令牌
         /// </summary>
-        public bool UserInfo(string user, string pwd)
+        public bool SetUserInfo(string user, string pwd)
         {
             return _config.SetAdmin(user, pwd);
         }

@@ -49,7 +49,7 @@ namespace Cysafen.Knight.Core.Security
         /// <summary>
         /// 允许程序通过防火墙
         /// </summary>
-        public static bool AddAplication(string name, string path)
+        public static bool AddApplication(string name, string path)
         {
             return Run(string.Format("netsh firewall add allowedprogram program=\"{0}\" name=\"{1}\" mode=ENABLE", path, name));
         }

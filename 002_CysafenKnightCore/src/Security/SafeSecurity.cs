@@ -33,7 +33,7 @@ namespace Cysafen.Knight.Core.Security
         /// <summary>
         /// 从防火墙中删除端口
         /// </summary>
-        public string NetFwDelApps(int port, string protocol)
+        public string NetFwDelPorts(int port, string protocol)
         {
             return RunNetsh(string.Format("netsh firewall delete portopening protocol={0} port={1}", protocol, port),
                 string.Format("已从防火墙删除端口{0}({1})", port, protocol), "删除端口失败：");
@@ -61,7 +61,7 @@ namespace Cysafen.Knight.Core.Security
         /// <summary>
         /// 删除组件 Shell.Application（注销 shell32.dll，删除它的 ProgID）
         /// </summary>
-        public string Delhell()
+        public string DelShell()
         {
             return DelComponent("shell32.dll", "Shell.Application");
         }

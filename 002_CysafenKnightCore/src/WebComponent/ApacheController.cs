@@ -197,7 +197,7 @@ namespace Cysafen.Knight.Core.WebComponent
         /// </summary>
         /// <param name="isopen">开启</param>
         /// <param name="sitePath">站点目录</param>
-        public static bool ApacheUrlRewrit(bool isopen, string sitePath)
+        public static bool ApacheUrlRewrite(bool isopen, string sitePath)
         {
             string directory = string.Format("<Directory \"{0}\">", sitePath.Replace('\\', '/').TrimEnd('/'));
             return new ApacheManager().Edit(lines =>

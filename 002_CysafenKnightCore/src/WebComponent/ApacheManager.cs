@@ -75,7 +75,7 @@ namespace Cysafen.Knight.Core.WebComponent
         protected override List<string> SiteBlock(WebSiteInfo site, List<string> old)
         {
             string[] domains = (site.Domain ?? string.Empty).Split(new char[] { ' ' }, global::System.StringSplitOptions.RemoveEmptyEntries);
-            // 伪静态（ApacheUrlRewrit）设置的 AllowOverride 带到修改后的站点
+            // 伪静态（ApacheUrlRewrite）设置的 AllowOverride 带到修改后的站点
             string allowOverride = Value(old, "AllowOverride") ?? "None";
             List<string> block = new List<string>();
             block.Add(string.Format("<VirtualHost *:{0}>", site.Port));

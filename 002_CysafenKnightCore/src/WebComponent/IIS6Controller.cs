@@ -37,7 +37,7 @@ namespace Cysafen.Knight.Core.WebComponent
         {
             // PHP counts as present when either the registered extension file exists or a .php
             // script map is found.
-            return File.Exists(iis6Assist.ExtendExist("php")) || iis6Assist.ScriptMapExist(".php");
+            return File.Exists(iis6Assist.ExtendPathByGroup("php")) || iis6Assist.ScriptMapExist(".php");
             
         }
         /// <summary>
@@ -48,7 +48,7 @@ namespace Cysafen.Knight.Core.WebComponent
         {
             // The registered extension is tried first; fcgiext.ini is read only when that file
             // does not exist.
-            string exePath=iis6Assist.ExtendExist("php");
+            string exePath=iis6Assist.ExtendPathByGroup("php");
             if (!File.Exists(exePath))
             {
                 string iniPath = @"C:\WINDOWS\system32\inetsrv\fcgiext.ini";
@@ -84,7 +84,7 @@ namespace Cysafen.Knight.Core.WebComponent
         public string PhpRootPath()
         {
             //检测ScriptMap
-            string exePath = iis6Assist.ExtendExist("php");
+            string exePath = iis6Assist.ExtendPathByGroup("php");
             if (File.Exists(exePath))
             {
                 // This branch returns the folder without a trailing backslash, e.g.
@@ -369,7 +369,7 @@ namespace Cysafen.Knight.Core.WebComponent
         }
         public bool WebSvcExtExist(string webExtName)
         {
-            string exePath = iis6Assist.ExtendExist2(webExtName);
+            string exePath = iis6Assist.ExtendPathByDescription(webExtName);
             if (File.Exists(exePath))
             {
                 return true;

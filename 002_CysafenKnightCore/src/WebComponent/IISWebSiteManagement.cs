@@ -91,7 +91,7 @@ namespace Cysafen.Knight.Core.WebComponent
         /// <summary>
         /// 设置根节点的连接超时（秒）
         /// </summary>
-        public bool SetRootConenectionTimeOut(int timeout)
+        public bool SetRootConnectionTimeOut(int timeout)
         {
             return SetRoot("ConnectionTimeout", timeout);
         }

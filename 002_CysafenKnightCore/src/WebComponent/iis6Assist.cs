@@ -16,7 +16,7 @@ namespace Cysafen.Knight.Core.WebComponent
         /// <summary>
         /// 按组名取Web服务扩展的文件路径，没有时为空
         /// </summary>
-        public static string ExtendExist(string name)
+        public static string ExtendPathByGroup(string name)
         {
             return ExtendPath(name, 3);
         }
@@ -24,7 +24,7 @@ namespace Cysafen.Knight.Core.WebComponent
         /// <summary>
         /// 按描述（如 "Active Server Pages"）取Web服务扩展的文件路径，没有时为空
         /// </summary>
-        public static string ExtendExist2(string name)
+        public static string ExtendPathByDescription(string name)
         {
             return ExtendPath(name, 4);
         }

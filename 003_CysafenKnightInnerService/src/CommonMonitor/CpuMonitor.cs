@@ -29,7 +29,7 @@ namespace Cysafen.Knight.InnerService.CommonMonitor
         /// <summary>
         /// CPU 使用率（%）的最近样本，图表格式
         /// </summary>
-        public string DiskData()
+        public string GetCpuData()
         {
             return _cpu.ChartData();
         }
