@@ -12,7 +12,7 @@ namespace Cysafen.Knight.Core
     /// <summary>
     /// 环境配置：安装、卸载所列的软件（Web服务器、PHP、Zend、phpMyAdmin、MySQL）。
     /// 软件以名称列出：Web服务器为其类型名（IIS、Apache、Nginx），其余为 PHP、Zend、phpMyAdmin、MySQL（不分大小写）；
-    /// 安装时 arr 中同一位置是资源中心下载好的该软件压缩包（GetPathById 给出的路径），IIS 不需要。
+    /// 安装时 packages 中同一位置是资源中心下载好的该软件压缩包（GetPathById 给出的路径），IIS 不需要。
     /// 每个压缩包解压到 安装目录\软件名（只有一个文件夹时以它为软件目录），再由该服务器的各项操作配置；进度写入 GlobalEvent。
     /// </summary>
     public partial class WebSvrController
@@ -29,8 +29,8 @@ namespace Cysafen.Knight.Core
         /// <param name="softList">要安装的软件名</param>
         /// <param name="installPath">安装目录</param>
         /// <param name="port">Web服务器端口</param>
-        /// <param name="arr">各软件的压缩包，与 softList 一一对应</param>
-        public void InstallSofts(WebSvrType type, ArrayList softList, string installPath, int port, string[] arr)
+        /// <param name="packages">各软件的压缩包，与 softList 一一对应</param>
+        public void InstallSofts(WebSvrType type, ArrayList softList, string installPath, int port, string[] packages)
         {
             List<string> failed = new List<string>();
             foreach (string name in new string[] { type.ToString(), "PHP", "Zend", "phpMyAdmin", "MySQL" })
@@ -46,7 +46,7 @@ namespace Cysafen.Knight.Core
                 {
                     // IIS 6 的 Zend 是 Zend Server CE（FastCGI 运行 PHP），其余是 php.ini 中加载的 Zend Optimizer
                     bool zendServer = name == "Zend" && type == WebSvrType.IIS && IISController.MajorVersion() < 7;
-                    string root = Unpack(arr != null && i < arr.Length ? arr[i] : null, Path.Combine(installPath, zendServer ? "ZendServerCE" : name));
+                    string root = Unpack(packages != null && i < packages.Length ? packages[i] : null, Path.Combine(installPath, zendServer ? "ZendServerCE" : name));
                     switch (name)
                     {
                         case "PHP":
@@ -170,8 +170,8 @@ namespace Cysafen.Knight.Core
         /// </summary>
         /// <param name="type">Web服务器类型</param>
         /// <param name="softList">要卸载的软件名</param>
-        /// <param name="isUnstallSvr">同时卸载Web服务器</param>
-        public void UnInstallSofts(WebSvrType type, ArrayList softList, bool isUnstallSvr)
+        /// <param name="isUninstallSvr">同时卸载Web服务器</param>
+        public void UnInstallSofts(WebSvrType type, ArrayList softList, bool isUninstallSvr)
         {
             foreach (string name in new string[] { "MySQL", "phpMyAdmin", "Zend", "PHP" })
             {
@@ -208,7 +208,7 @@ namespace Cysafen.Knight.Core
                 }
                 GlobalEvent.SetMsg(name + (ok ? "卸载完成" : "卸载失败"));
             }
-            if (isUnstallSvr)
+            if (isUninstallSvr)
             {
                 GlobalEvent.SetMsg("正在卸载" + type);
                 try

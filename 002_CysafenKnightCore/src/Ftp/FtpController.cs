@@ -12,11 +12,11 @@ namespace Cysafen.Knight.Core.Ftp
         /// <summary>
         /// 创建站点时为站点创建Ftp用户，主目录为站点目录
         /// </summary>
-        /// <param name="value">磁盘配额，单位MB，0为不限制</param>
-        public static bool AutoCreFtp(WebSvrType type, string siteName, string user, string pwd, int value)
+        /// <param name="diskQuota">磁盘配额，单位MB，0为不限制</param>
+        public static bool AutoCreFtp(WebSvrType type, string siteName, string user, string pwd, int diskQuota)
         {
             string siteDir = SiteDir(type, siteName);
-            return !string.IsNullOrEmpty(siteDir) && FtpManager.Instance.AddFTPUser(user, pwd, value, siteDir);
+            return !string.IsNullOrEmpty(siteDir) && FtpManager.Instance.AddFTPUser(user, pwd, diskQuota, siteDir);
         }
 
         /// <summary>

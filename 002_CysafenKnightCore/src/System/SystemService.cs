@@ -307,10 +307,10 @@ namespace Cysafen.Knight.Core.System
          public static string[] GetServices()
          {
              List<string> services = new List<string>();
-             ServiceController[] serics = ServiceController.GetServices();
-             foreach (ServiceController seric in serics)
+             ServiceController[] controllers = ServiceController.GetServices();
+             foreach (ServiceController controller in controllers)
              {
-                   services.Add(seric.ServiceName);
+                   services.Add(controller.ServiceName);
              }
              return services.ToArray();
          }
@@ -321,8 +321,8 @@ namespace Cysafen.Knight.Core.System
          public static ArrayList GetServiceList()
          {
              ArrayList result = new ArrayList();
-             ServiceController[] serics = ServiceController.GetServices();
-             foreach (ServiceController item in serics)
+             ServiceController[] controllers = ServiceController.GetServices();
+             foreach (ServiceController item in controllers)
              {
                  ServiceInfo info = new ServiceInfo();
                  info.ServiceName = item.ServiceName;

@@ -118,7 +118,7 @@ namespace Cysafen.Knight.Core.WebComponent
 
             ServerManager manager = new ServerManager();
             Configuration isapiFilterCfg = manager.GetApplicationHostConfiguration();
-            ConfigurationElement catchElement = null; //缓存原有配置
+            ConfigurationElement catchElement = null;
             //设置ISAPI - CGI筛选器
             ConfigurationSection section = isapiFilterCfg.GetSection("system.webServer/isapiFilters");
             ConfigurationElementCollection filterCollection = section.GetCollection();

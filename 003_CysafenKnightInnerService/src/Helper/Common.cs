@@ -17,7 +17,7 @@ namespace Cysafen.Knight.InnerService.Helper
             {
                 byte[] keyArray = Encoding.UTF8.GetBytes(KEY);
                 byte[] ivArray = Encoding.UTF8.GetBytes(IV);
-                byte[] toEncryptArray = Convert.FromBase64String(cipherText);
+                byte[] toDecryptArray = Convert.FromBase64String(cipherText);
 
                 using (RijndaelManaged rDel = new RijndaelManaged())
                 {
@@ -28,7 +28,7 @@ namespace Cysafen.Knight.InnerService.Helper
 
                 using (ICryptoTransform cTransform = rDel.CreateDecryptor())
                 {
-                byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+                byte[] resultArray = cTransform.TransformFinalBlock(toDecryptArray, 0, toDecryptArray.Length);
                 return Encoding.UTF8.GetString(resultArray);
                 }
                 }
@@ -50,8 +50,6 @@ namespace Cysafen.Knight.InnerService.Helper
                 {
                 rDel.Mode = CipherMode.CBC;
                 rDel.Padding = PaddingMode.PKCS7;
-
-                byte[] toEncryptArray = Encoding.UTF8.GetBytes(text);
 
                 byte[] keyArray = Encoding.UTF8.GetBytes(KEY);
                 byte[] ivArray = Encoding.UTF8.GetBytes(IV);

@@ -11,14 +11,14 @@ namespace Cysafen.Knight.InnerService.Helper
             if (!string.IsNullOrEmpty(cipherText))
             {
                 string retVal = string.Empty;
-                string _encrepted = cipherText;
+                string decrypted = cipherText;
                 if (cipherText != null)
                 {
                     for (int i = 0; i < (cipherText.Length + 10) / 11; i++)
                     {
-                        _encrepted = _encrepted.Remove((i * 10) - i, 1);
+                        decrypted = decrypted.Remove((i * 10) - i, 1);
                     }
-                    retVal = _encrepted;
+                    retVal = decrypted;
                 }
 
                 return retVal;
@@ -33,21 +33,20 @@ namespace Cysafen.Knight.InnerService.Helper
         {
             if (!string.IsNullOrEmpty(text))
             {
-                string original = text;
-                string _encrepst = original;
+                string encrypted = text;
                 string guid = Guid.NewGuid().ToString();
-                for (int i = 0; i < _encrepst.Length; i++)
+                for (int i = 0; i < text.Length; i++)
                 {
                     if (i % 10 == 0)
                     {
                         Random rd = new Random((int)(DateTime.Now.Ticks >> (i / 10)));
                         int num = rd.Next(0, 15);
                         string ins = guid.Substring(num, 1);
-                        original = original.Insert(i, ins);
+                        encrypted = encrypted.Insert(i, ins);
                     }
                 }
 
-                return original;
+                return encrypted;
             }
             else
             {

@@ -35,9 +35,9 @@ namespace Cysafen.Knight.Core.Common.Utility
         /// <summary>
         /// 启用黑名单（"b"）或白名单（"w"）
         /// </summary>
-        public static string UsePolicy(string sort)
+        public static string UsePolicy(string catalog)
         {
-            return IpSec.UsePolicy(sort);
+            return IpSec.UsePolicy(catalog);
         }
     }
 }
