@@ -20,7 +20,7 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
         /// <param name="text">名称</param>
         /// <param name="box">输入名称的文本框</param>
         /// <param name="label">显示提示的标签</param>
-        public static void ClearPwd(string text, TextBox box, Label label)
+        public static void CheckName(string text, TextBox box, Label label)
         {
             // 标签原来的文字记在Tag里，以便恢复
             if (label.Tag == null)

@@ -55,7 +55,7 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
             this.pictureBox3 = new System.Windows.Forms.PictureBox();
             this.pictureBox2 = new System.Windows.Forms.PictureBox();
             this.pictureBox1 = new System.Windows.Forms.PictureBox();
-            this.IsNoApppotTextBox = new System.Windows.Forms.ComboBox();
+            this.IsSingleAppPoolComboBox = new System.Windows.Forms.ComboBox();
             this.SiteStatusTextBox = new System.Windows.Forms.ComboBox();
             this.pictureBox7 = new System.Windows.Forms.PictureBox();
             this.label1 = new System.Windows.Forms.Label();
@@ -320,7 +320,7 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
             this.SiteDetailsGroupBox.Controls.Add(this.pictureBox3);
             this.SiteDetailsGroupBox.Controls.Add(this.pictureBox2);
             this.SiteDetailsGroupBox.Controls.Add(this.pictureBox1);
-            this.SiteDetailsGroupBox.Controls.Add(this.IsNoApppotTextBox);
+            this.SiteDetailsGroupBox.Controls.Add(this.IsSingleAppPoolComboBox);
             this.SiteDetailsGroupBox.Controls.Add(this.SiteStatusTextBox);
             this.SiteDetailsGroupBox.Controls.Add(this.groupBox1);
             this.SiteDetailsGroupBox.Controls.Add(this.textBox1);
@@ -403,7 +403,7 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
             this.pictureBox4.Size = new System.Drawing.Size(21, 21);
             this.pictureBox4.TabIndex = 64;
             this.pictureBox4.TabStop = false;
-            this.pictureBox4.Click += new System.EventHandler(this.button7_Click);
+            this.pictureBox4.Click += new System.EventHandler(this.pictureBox4_Click);
             // 
             // pictureBox5
             // 
@@ -413,7 +413,7 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
             this.pictureBox5.Size = new System.Drawing.Size(21, 21);
             this.pictureBox5.TabIndex = 63;
             this.pictureBox5.TabStop = false;
-            this.pictureBox5.Click += new System.EventHandler(this.button4_Click);
+            this.pictureBox5.Click += new System.EventHandler(this.pictureBox5_Click);
             // 
             // pictureBox6
             // 
@@ -423,7 +423,7 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
             this.pictureBox6.Size = new System.Drawing.Size(21, 21);
             this.pictureBox6.TabIndex = 62;
             this.pictureBox6.TabStop = false;
-            this.pictureBox6.Click += new System.EventHandler(this.button3_Click);
+            this.pictureBox6.Click += new System.EventHandler(this.pictureBox6_Click);
             // 
             // pictureBox3
             // 
@@ -433,7 +433,7 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
             this.pictureBox3.Size = new System.Drawing.Size(21, 21);
             this.pictureBox3.TabIndex = 60;
             this.pictureBox3.TabStop = false;
-            this.pictureBox3.Click += new System.EventHandler(this.button1_Click);
+            this.pictureBox3.Click += new System.EventHandler(this.pictureBox3_Click);
             // 
             // pictureBox2
             // 
@@ -443,7 +443,7 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
             this.pictureBox2.Size = new System.Drawing.Size(21, 21);
             this.pictureBox2.TabIndex = 59;
             this.pictureBox2.TabStop = false;
-            this.pictureBox2.Click += new System.EventHandler(this.button5_Click);
+            this.pictureBox2.Click += new System.EventHandler(this.pictureBox2_Click);
             // 
             // pictureBox1
             // 
@@ -453,21 +453,21 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
             this.pictureBox1.Size = new System.Drawing.Size(21, 21);
             this.pictureBox1.TabIndex = 58;
             this.pictureBox1.TabStop = false;
-            this.pictureBox1.Click += new System.EventHandler(this.button6_Click);
+            this.pictureBox1.Click += new System.EventHandler(this.pictureBox1_Click);
             // 
-            // IsNoApppotTextBox
+            // IsSingleAppPoolComboBox
             // 
-            this.IsNoApppotTextBox.BackColor = System.Drawing.SystemColors.Window;
-            this.IsNoApppotTextBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-            this.IsNoApppotTextBox.ForeColor = System.Drawing.SystemColors.WindowText;
-            this.IsNoApppotTextBox.FormattingEnabled = true;
-            this.IsNoApppotTextBox.Items.AddRange(new object[] {
+            this.IsSingleAppPoolComboBox.BackColor = System.Drawing.SystemColors.Window;
+            this.IsSingleAppPoolComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.IsSingleAppPoolComboBox.ForeColor = System.Drawing.SystemColors.WindowText;
+            this.IsSingleAppPoolComboBox.FormattingEnabled = true;
+            this.IsSingleAppPoolComboBox.Items.AddRange(new object[] {
             "开启",
             "关闭"});
-            this.IsNoApppotTextBox.Location = new System.Drawing.Point(186, 297);
-            this.IsNoApppotTextBox.Name = "IsNoApppotTextBox";
-            this.IsNoApppotTextBox.Size = new System.Drawing.Size(149, 20);
-            this.IsNoApppotTextBox.TabIndex = 57;
+            this.IsSingleAppPoolComboBox.Location = new System.Drawing.Point(186, 297);
+            this.IsSingleAppPoolComboBox.Name = "IsSingleAppPoolComboBox";
+            this.IsSingleAppPoolComboBox.Size = new System.Drawing.Size(149, 20);
+            this.IsSingleAppPoolComboBox.TabIndex = 57;
             // 
             // SiteStatusTextBox
             // 
@@ -590,7 +590,7 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
         private System.Windows.Forms.TextBox textBox1;
         private System.Windows.Forms.GroupBox groupBox1;
         private System.Windows.Forms.GroupBox SiteDetailsGroupBox;
-        private System.Windows.Forms.ComboBox IsNoApppotTextBox;
+        private System.Windows.Forms.ComboBox IsSingleAppPoolComboBox;
         private System.Windows.Forms.ComboBox SiteStatusTextBox;
         private System.Windows.Forms.PictureBox pictureBox3;
         private System.Windows.Forms.PictureBox pictureBox2;

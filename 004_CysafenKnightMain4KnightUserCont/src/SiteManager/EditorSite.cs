@@ -39,7 +39,7 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
         /// Adds a binding. It accepts "localhost" in any case, a dotted host name or a dotted IPv4
         /// address. Duplicates are found by exact string match, so "A.com" and "a.com" both go in.
         /// </summary>
-        private void button6_Click(object sender, EventArgs e)
+        private void pictureBox1_Click(object sender, EventArgs e)
         {
             string values = textBox1.Text.Trim();
             if (!string.IsNullOrEmpty(values))
@@ -76,7 +76,7 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
             }
         }
 
-        private void button5_Click(object sender, EventArgs e)
+        private void pictureBox2_Click(object sender, EventArgs e)
         {
             if (DetailsDomainListBox.SelectedIndex < 0)
             {
@@ -97,7 +97,7 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
         /// Default documents are checked with the same host-name and IPv4 patterns. "index.html"
         /// passes as two labels, while a name without a dot is rejected unless it is "localhost".
         /// </summary>
-        private void button3_Click(object sender, EventArgs e)
+        private void pictureBox6_Click(object sender, EventArgs e)
         {
             string values = AddSiteDocTextBox.Text.Trim();
             if (!string.IsNullOrEmpty(values))
@@ -130,7 +130,7 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
             }
         }
 
-        private void button4_Click(object sender, EventArgs e)
+        private void pictureBox5_Click(object sender, EventArgs e)
         {
             if (DetailDefaultListBox.SelectedIndex < 0)
             {
@@ -143,7 +143,7 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
         /// The picker starts at the current log path only if that directory exists. Cancelling
         /// leaves the box unchanged.
         /// </summary>
-        private void button7_Click(object sender, EventArgs e)
+        private void pictureBox4_Click(object sender, EventArgs e)
         {
             FolderBrowserDialog filebox = new FolderBrowserDialog();
             filebox.Description = "选择的路径！如果不是自定义的路径，请保持默认的信息，创建站点会自动创建该路径！";
@@ -208,7 +208,7 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
                     siteManger.SiteStatus = false;
                     SiteStatus = false;
                 }
-                if (IsNoApppotTextBox.Text == "开启")
+                if (IsSingleAppPoolComboBox.Text == "开启")
                 {
                     siteManger.IsSingleAppPool = true;
                 }
@@ -301,11 +301,11 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
             }
             if (siteManger.IsSingleAppPool)
             {
-                IsNoApppotTextBox.SelectedIndex = 0;
+                IsSingleAppPoolComboBox.SelectedIndex = 0;
             }
             else
             {
-                IsNoApppotTextBox.SelectedIndex = 1;
+                IsSingleAppPoolComboBox.SelectedIndex = 1;
             }
             maxTextBox.Text = siteManger.ConnLimit.ToString();
             BandTextBox.Text = siteManger.BandLimit.ToString();
@@ -313,15 +313,14 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
             DotnetEditionTextBox.Items.Clear();
             for (int i = 0; i < strs.Length; i++)
             {
-                string item = strs[i].ToString();
-                DotnetEditionTextBox.Items.Add(item);
+                DotnetEditionTextBox.Items.Add(strs[i]);
             }
-            string selecturl = siteManger.NetVer;
+            string netVer = siteManger.NetVer;
             if (DotnetEditionTextBox.Items != null && DotnetEditionTextBox.Items.Count > 0)         //下拉框内容
             {
                 for (int i = 0; i < DotnetEditionTextBox.Items.Count; i++)
                 {
-                    if (!string.IsNullOrEmpty(selecturl) && DotnetEditionTextBox.Items[i].ToString().IndexOf(selecturl) > -1)
+                    if (!string.IsNullOrEmpty(netVer) && DotnetEditionTextBox.Items[i].ToString().IndexOf(netVer) > -1)
                     {
                         DotnetEditionTextBox.SelectedIndex = i;
                         break;
@@ -334,14 +333,14 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
             // IIS keeps every field editable.
             if (NodeFather == "Apache")
             {
-                IsNoApppotTextBox.Enabled = false;
-                EnabelNetVer();
+                IsSingleAppPoolComboBox.Enabled = false;
+                DisableNetVer();
                 return;
             }
             if (NodeFather == "Nginx")
             {
-                IsNoApppotTextBox.Enabled = false;
-                EnabelNetVer();
+                IsSingleAppPoolComboBox.Enabled = false;
+                DisableNetVer();
                 return;
             }
             
@@ -349,19 +348,19 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
         /// <summary>
         /// Also disables the name box, so sites on these servers can't be renamed from this dialog.
         /// </summary>
-        public void EnabelNetVer()
+        public void DisableNetVer()
         {
             maxTextBox.Enabled = false;
             BandTextBox.Enabled = false;
             DotnetEditionTextBox.Enabled = false;
             DetailsNameTextBox.Enabled = false;
-            IsNoApppotTextBox.Enabled = false;
+            IsSingleAppPoolComboBox.Enabled = false;
         }
 
         /// <summary>
         /// Same as the log picker: it starts at the site path only when the directory exists.
         /// </summary>
-        private void button1_Click(object sender, EventArgs e)
+        private void pictureBox3_Click(object sender, EventArgs e)
         {
             FolderBrowserDialog filebox = new FolderBrowserDialog();
             filebox.Description = "选择的路径！如果不是自定义的路径，请保持默认的信息，创建站点会自动创建该路径！";
@@ -450,7 +449,7 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
         /// </summary>
         private void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
         {
-            bool bo;
+            bool statusResult;
               switch (NodeFather)
                     {
                         //修改IIS的网站
@@ -458,13 +457,13 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
                             _ModifySiteResult = rs.SiteEdt(WebSvrType.IIS, _OldName, siteManger);
                             // The status is set after the edit and addressed by siteManger.Name,
                             // the name just taken from the form.
-                            bo = rs.SiteStatus(WebSvrType.IIS, siteManger.Name, SiteStatus);
+                            statusResult = rs.SiteStatus(WebSvrType.IIS, siteManger.Name, SiteStatus);
                             // "修改成功" needs both the edit and the status change to succeed. A
                             // failed status change still lets the dialog close when the edit
                             // succeeded.
                             if (_ModifySiteResult==true)
                             {
-                                if (bo==true)
+                                if (statusResult==true)
                                 {
                                     MessageBox.Show("修改成功！");
                                 }
@@ -481,10 +480,10 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
                         //修改Apache的网站
                         case "Apache":
                             _ModifySiteResult = rs.SiteEdt(WebSvrType.Apache, _OldName, siteManger);
-                            bo = rs.SiteStatus(WebSvrType.Apache, siteManger.Name, SiteStatus);
+                            statusResult = rs.SiteStatus(WebSvrType.Apache, siteManger.Name, SiteStatus);
                             if (_ModifySiteResult == true)
                             {
-                                if (bo == true)
+                                if (statusResult == true)
                                 {
                                     MessageBox.Show("修改成功！");
                                 }
@@ -501,10 +500,10 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
                         //修改Nginx的网站
                         case "Nginx":
                             _ModifySiteResult = rs.SiteEdt(WebSvrType.Nginx, _OldName, siteManger);
-                            bo = rs.SiteStatus(WebSvrType.Nginx, siteManger.Name, SiteStatus);
+                            statusResult = rs.SiteStatus(WebSvrType.Nginx, siteManger.Name, SiteStatus);
                             if (_ModifySiteResult == true)
                             {
-                                if (bo == true)
+                                if (statusResult == true)
                                 {
                                     MessageBox.Show("修改成功！");
                                 }
@@ -547,7 +546,7 @@ namespace Cysafen.Knight.Main4.KnightUserControls.SiteManager
 
         private void DetailsNameTextBox_TextChanged(object sender, EventArgs e)
         {
-            CharacterRules.ClearPwd(DetailsNameTextBox.Text, DetailsNameTextBox, label13);
+            CharacterRules.CheckName(DetailsNameTextBox.Text, DetailsNameTextBox, label13);
         }
 
 
