@@ -918,9 +918,7 @@ namespace Cysafen.Knight.InnerService
         {
             WebSiteController controller = new WebSiteController(type);
 
-            bool isok = controller.WebSite.WebSiteCrt(site);
-
-            return isok;
+            return controller.WebSite.WebSiteCrt(site);
         }
         [WebMethod(Description = "创建站点,无线程操作创建user用户")]
         [SoapHeader("_Uh", Direction = System.Web.Services.Protocols.SoapHeaderDirection.In)]
@@ -2038,8 +2036,7 @@ namespace Cysafen.Knight.InnerService
         public string LMrights()
         {
             log4.Info("修改IIS根节点的访问权限");
-            string mes = iismgmt.SetIISWebsiteRightsToDefault();
-            return mes;
+            return iismgmt.SetIISWebsiteRightsToDefault();
         }
         /// <summary>
         /// 判断iis是否已经安装了
@@ -2050,8 +2047,7 @@ namespace Cysafen.Knight.InnerService
         public bool ExistIIS()
         {
             log4.Info("判断iis是否安装");
-            bool mes = iismgmt.ExistIIS();
-            return mes;
+            return iismgmt.ExistIIS();
         }
         /// <summary>
         /// 设置本地审核策略常用选项

@@ -63,7 +63,7 @@ namespace Cysafen.Knight.Core.Security
             // bool.ToString() gives "True", so callers have to compare against that text.
             return true.ToString();
         }
-        catch (Exception ex) { return ex.Message.ToString(); }
+        catch (Exception ex) { return ex.Message; }
      
     }
 
@@ -107,7 +107,7 @@ namespace Cysafen.Knight.Core.Security
             }
             return true.ToString();
         }
-        catch (Exception ex) { return ex.Message.ToString(); }
+        catch (Exception ex) { return ex.Message; }
      
     }
         #endregion
@@ -176,7 +176,7 @@ namespace Cysafen.Knight.Core.Security
                 }
                 return true.ToString();
             }
-            catch (Exception ex) { return ex.Message.ToString(); }
+            catch (Exception ex) { return ex.Message; }
         }
 
         public string Restore(string path, string parameter, string[] value, string type)
@@ -214,7 +214,7 @@ namespace Cysafen.Knight.Core.Security
                 }
                 return true.ToString();
             }
-            catch (Exception ex) { return ex.Message.ToString(); }
+            catch (Exception ex) { return ex.Message; }
         }
         #endregion
 
@@ -227,7 +227,7 @@ namespace Cysafen.Knight.Core.Security
                 Common.Utility.Security.RunDosCmd(cmdString);
                 return true.ToString();
             }
-            catch (Exception ex) { return ex.Message.ToString(); }
+            catch (Exception ex) { return ex.Message; }
 
         }
         #endregion
@@ -241,7 +241,7 @@ namespace Cysafen.Knight.Core.Security
                 Common.Utility.Security.RunDosCmd(cmdString);
                 return true.ToString();
             }
-            catch (Exception ex) { return ex.Message.ToString(); }
+            catch (Exception ex) { return ex.Message; }
         }
         #endregion
 
@@ -264,8 +264,7 @@ namespace Cysafen.Knight.Core.Security
               
           }
          // DisableDomainCreds is set to 1 here; ForbidPZ writes 0 back.
-         string result = setRegistValue(parameter, path, value, mytype);
-         return result;
+         return setRegistValue(parameter, path, value, mytype);
          
         }
         #endregion
@@ -278,8 +277,7 @@ namespace Cysafen.Knight.Core.Security
             string parameter = "DisableDomainCreds";
             string value = "0";
             string mytype = "DWord";
-            string result = Restore(path, parameter, value, mytype);
-            return result;
+            return Restore(path, parameter, value, mytype);
         }
         #endregion
 
@@ -299,8 +297,7 @@ namespace Cysafen.Knight.Core.Security
             {
                 Registry.LocalMachine.CreateSubKey(path);
             }
-            string result = setRegistValue(parameter, path, value, mytype);
-            return result;
+            return setRegistValue(parameter, path, value, mytype);
         }
         #endregion
 
@@ -319,8 +316,7 @@ namespace Cysafen.Knight.Core.Security
             {
                 Registry.LocalMachine.CreateSubKey(path);
             }
-            string result = setRegistValue(parameter, path, value, mytype);
-            return result;
+            return setRegistValue(parameter, path, value, mytype);
         }
         #endregion
 
@@ -339,8 +335,7 @@ namespace Cysafen.Knight.Core.Security
             {
                 Registry.LocalMachine.CreateSubKey(path);
             }
-            string result = setRegistValue(parameter, path, value, mytype);
-            return result;
+            return setRegistValue(parameter, path, value, mytype);
         }
         #endregion
 
@@ -355,8 +350,7 @@ namespace Cysafen.Knight.Core.Security
                              @"System\CurrentControlSet\Control\Server Applications",
                              @"Software\Microsoft\Windows NT\CurrentVersion",};
             string mytype = "MultiString";
-            string result = Restore(path, parameter, value, mytype);
-            return result;
+            return Restore(path, parameter, value, mytype);
         }
         #endregion
 
@@ -375,8 +369,7 @@ namespace Cysafen.Knight.Core.Security
             {
                 Registry.LocalMachine.CreateSubKey(path);
             }
-            string result = setRegistValue(parameter, path, value, mytype);
-            return result;
+            return setRegistValue(parameter, path, value, mytype);
         }
         #endregion
 
@@ -399,8 +392,7 @@ namespace Cysafen.Knight.Core.Security
                                 @"Software\Microsoft\Windows NT\CurrentVersion\Perflib",
                                 @"System\CurrentControlSet\Services\SysmonLog",};
             string mytype = "MultiString";
-            string result = Restore(path, parameter, value, mytype);
-            return result;
+            return Restore(path, parameter, value, mytype);
         }
         #endregion
     }

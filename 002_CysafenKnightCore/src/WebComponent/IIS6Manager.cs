@@ -164,8 +164,7 @@ namespace Cysafen.Knight.Core.WebComponent
         public bool WebSiteDel(string name)
         {
             DirectoryEntry site = iis6Assist.FindSite(name);
-            bool hasSite = site != null;
-            if (hasSite)
+            if (site != null)
             {
                 // A missing site is not an error, and the method returns true either way.
                 entry.Children.Remove(site);

@@ -9,13 +9,9 @@ using Cysafen.Knight.Core.Files;
 using System.Collections.Generic; 
 namespace Cysafen.Knight.Core.WebComponent
 {
-   //
-    // Summary:
-    //     该类完全用于IIS 7
-
-
-
-
+    /// <summary>
+    /// 该类完全用于IIS 7
+    /// </summary>
     class IIS7Controller : IisSvr
     {
         /// <summary>
@@ -28,7 +24,7 @@ namespace Cysafen.Knight.Core.WebComponent
             ServerManager manager = new ServerManager();
             Configuration cfg = manager.GetApplicationHostConfiguration();
             ConfigurationSection config = cfg.GetSection("system.webServer/handlers");
-            ConfigurationElementCollection items = (ConfigurationElementCollection)config.GetCollection();
+            ConfigurationElementCollection items = config.GetCollection();
             foreach (ConfigurationElement item in items)
             {
                 // The handler name is matched case-insensitively. An entry whose processor file is
@@ -66,7 +62,7 @@ namespace Cysafen.Knight.Core.WebComponent
             ServerManager manager = new ServerManager();
             Configuration cfg = manager.GetApplicationHostConfiguration();
             ConfigurationSection config = cfg.GetSection("system.webServer/handlers");
-            ConfigurationElementCollection items = (ConfigurationElementCollection)config.GetCollection();
+            ConfigurationElementCollection items = config.GetCollection();
             foreach (ConfigurationElement item in items)
             {
                 if (item.GetAttributeValue("name").ToString().ToLower() == "PHP".ToLower())
