@@ -39,7 +39,7 @@ namespace Knight.Tests
             free.Start();
             int port = ((IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
-            File.WriteAllText(_cfg, "PortNumber=" + port + "\nRootPath=" + Path.Combine(TestEnv.Root, "003_CysafenKnightInnerService") + "\n");
+            File.WriteAllText(_cfg, "PortNumber=" + port + "\nRootPath=" + Path.Combine(TestEnv.Root, "Cysafen.Knight.InnerService") + "\n");
             Service(_server, "OnStart", (object)new string[0]);
             Settings.Default["InServiceUrl"] = "http://127.0.0.1:" + port + "/InService.asmx";
             Settings.Default["SecServiceUrl"] = "http://127.0.0.1:" + port + "/SecService.asmx";

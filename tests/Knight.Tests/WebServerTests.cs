@@ -42,7 +42,7 @@ namespace Knight.Tests
 
         private void Start(string limitIP)
         {
-            File.WriteAllText(_cfg, "PortNumber=" + _port + "\nLimitIP=" + limitIP + "\nRootPath=" + Path.Combine(TestEnv.Root, "003_CysafenKnightInnerService") + "\n");
+            File.WriteAllText(_cfg, "PortNumber=" + _port + "\nLimitIP=" + limitIP + "\nRootPath=" + Path.Combine(TestEnv.Root, "Cysafen.Knight.InnerService") + "\n");
             Invoke("OnStart", new object[] { new string[0] });
         }
 

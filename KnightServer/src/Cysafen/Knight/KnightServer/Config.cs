@@ -11,7 +11,7 @@ namespace Cysafen.Knight.KnightServer
     internal static class Config
     {
         private const int DefaultPort = 52188;
-        private const string InnerServiceFolder = "003_CysafenKnightInnerService";
+        private const string InnerServiceFolder = "Cysafen.Knight.InnerService";
 
         private static string FilePath
         {
